@@ -1026,7 +1026,7 @@ namespace TelnoBex.Droid
                             if (Height < 1)  // going negative, cancel touch
                             {
                                 bSelected = false;
-                                Top = Bottom + DEFAULT_HANDLE_SIZE;
+                                Bottom = Top + DEFAULT_HANDLE_SIZE;
                                 bULHit = bURHit = bLRHit = bLLHit = false;
                                 bSelected = false;
                                 _ida.bIsMoving = false;

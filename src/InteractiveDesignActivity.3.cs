@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.IO;
+using Path = System.IO.Path;
 
 #region Application Specific 
 

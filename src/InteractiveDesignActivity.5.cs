@@ -172,6 +172,7 @@ namespace TelnoBex.Droid
                     this.View.Post(() =>
                     {
 
+                        shownObject = lo; shownBitmap = bmp; shownGrid = gv; shownCategories = dlg;
                         scrollDialog = new Android.App.Dialog(this.View.Context, Resource.Style.ImageDialog);
                         scrollDialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
                         scrollDialog.Window.SetBackgroundDrawable(new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.Argb(0, 255, 255, 255)));
@@ -327,6 +328,7 @@ namespace TelnoBex.Droid
                     };
                     httpgrid.httpexitButton.Click += (object sender, EventArgs e) =>
                     {
+                        if (httpgrid != null) httpgrid.Dismiss();
                     };
                     // Cancel closes both the category dialog that opened this grid and the grid
                     // itself.

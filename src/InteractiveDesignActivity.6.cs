@@ -23,27 +23,6 @@ namespace TelnoBex.Droid
     public partial class InteractiveDesignActivity : MXFragmentView<InteractiveDesign>
     {
         /// <summary>
-        /// Request codes that tell the two results apart in OnActivityResult. Results with any
-        /// other code are ignored there.
-        /// </summary>
-        private const int TAKE_PICTURE = 1234;
-        private const int SELECT_PICTURE = 5678;
-
-        public static bool bDidSave;
-
-        public LayerImageView selectedView;
-        public LayerImageView handleView;
-        public int nViewXOffset;
-        public bool bIsZoomed;
-        public float fLastZoomFactor;
-
-        public bool bIsDirty;
-        public bool bIsBackgroundDirty;
-
-        private int nBackImageWidth;
-        private int nBackImageHeight;
-
-        /// <summary>
         /// Loads the new background from the gallery URI or the camera file, scales it to the
         /// background view's height, and applies the EXIF orientation. It then swaps the ImageView
         /// bitmap and marks the project dirty. Only Ok results for the two picture requests are

@@ -596,9 +596,9 @@ namespace TelnoBex.Droid
 
             public override bool OnTouchEvent(MotionEvent e)
             {
-                // In pattern mode touches pass straight through and the current selection is kept.
+                // In pattern mode touches trace the pattern and the current selection is kept.
                 if (_ida.bPatternMode)
-                    return base.OnTouchEvent(e);
+                    return _ida.PatternTouch(this, e);
 
                 // Deselect any Selected view
                 for (int i = 1; i < this.ChildCount; i++)

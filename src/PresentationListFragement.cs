@@ -30,7 +30,7 @@ namespace TelnoBex.Droid
         /// </summary>
         class DesignListAdapter : ArrayAdapter<PresentationList>
         {
-            public PresentationList Items { get { return _items; } }
+            public PresentationList Items { get { return _items; } set { _items = value; } }
             PresentationList _items = null;
 
             public DesignListAdapter(Context context, int textViewResourceId, PresentationList items)
