@@ -28,8 +28,8 @@ namespace LegacyBar.Library.BarBase
     }
 
     // A horizontal bar 56dp high: title, drop-down (the current item; tapping it lists the items in a popup),
-    // then one view per action (icon and label). Setting DropDownSelectedItemPosition only mirrors the screen;
-    // SelectDropDownItem picks an item as the user does and tells the drop-down's callback.
+    // then one view per action (icon and label). Setting DropDownSelectedItemPosition to another item tells the
+    // drop-down's callback, as a Spinner does; SelectDropDownItem picks an item as the user does.
     public class LegacyBar : LinearLayout
     {
         readonly TextView _title;
@@ -79,8 +79,11 @@ namespace LegacyBar.Library.BarBase
             get { return _position; }
             set
             {
+                bool changed = value != _position;
                 _position = value;
                 _dropDown.Text = value >= 0 && value < _items.Length ? _items[value] : "";
+                // As a Spinner's SetSelection: another position tells the callback, after the current work.
+                if (changed && _itemSelected != null) Post(() => _itemSelected(value));
             }
         }
 
@@ -91,7 +94,6 @@ namespace LegacyBar.Library.BarBase
             _popup = null;
             if (position < 0 || position >= _items.Length || position == _position) return;
             DropDownSelectedItemPosition = position;
-            _itemSelected?.Invoke(position);
         }
 
         void ShowDropDownItems()

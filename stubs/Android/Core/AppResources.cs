@@ -58,6 +58,16 @@ namespace AndroidStandIn
         internal static string NameOf(string kind, int id) =>
             Ids.TryGetValue(kind, out var names) ? names.FirstOrDefault(p => p.Value == id).Key : null;
 
+        // An item of a style of values/*.xml (style names with '.' stand as '_' in the Resource class), else null.
+        internal static string StyleItem(int styleId, string item)
+        {
+            string name = NameOf("Style", styleId);
+            if (name == null || !Directory.Exists(Path.Combine(Dir, "values"))) return null;
+            return Directory.GetFiles(Path.Combine(Dir, "values"), "*.xml").SelectMany(f => XDocument.Load(f).Descendants("style"))
+                .Where(st => ((string)st.Attribute("name")).Replace('.', '_') == name).SelectMany(st => st.Elements("item"))
+                .Where(i => (string)i.Attribute("name") == item).Select(i => i.Value.Trim()).FirstOrDefault();
+        }
+
         // A colour of values/*.xml as 0xAARRGGBB (#RGB, #ARGB, #RRGGBB, #AARRGGBB or @color/other).
         internal static int ColorOf(int id)
         {

@@ -296,6 +296,7 @@ namespace AndroidStandIn
             Gallery.Clear();
             Application = null;
             Interlocked.Exchange(ref now, 0);
+            poolBaseline = PoolThreadsInUse();
             Defaults();
         }
     }

@@ -156,13 +156,22 @@ namespace AndroidStandIn
             }
         }
 
-        // Thread-pool work queued or running (other than the caller's own thread).
+        // Thread-pool threads in use when the app is not running (the caller's own, a test runner's); Reset measures it.
+        static int poolBaseline = -1;
+
+        static int PoolThreadsInUse()
+        {
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            ThreadPool.GetMaxThreads(out int max, out _);
+            return max - available;
+        }
+
+        // Thread-pool work queued or running beyond the baseline.
         static bool BackgroundBusy()
         {
             if (ThreadPool.PendingWorkItemCount > 0) return true;
-            ThreadPool.GetAvailableThreads(out int available, out _);
-            ThreadPool.GetMaxThreads(out int max, out _);
-            return max - available > (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+            int baseline = poolBaseline >= 0 ? poolBaseline : (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+            return PoolThreadsInUse() > baseline;
         }
     }
 }

@@ -44,8 +44,9 @@ namespace Android.Views
         public WindowManagerLayoutParams Attributes { get; } = new WindowManagerLayoutParams();
         internal readonly Dictionary<WindowFeatures, int> FeatureDrawables = new Dictionary<WindowFeatures, int>();
 
-        // An activity's own window fills the screen; any other (a dialog's) floats.
-        public bool IsFloating => !(Context is Activity a && ReferenceEquals(a.Window, this));
+        // An activity's own window fills the screen; a dialog's floats unless its theme says otherwise.
+        internal bool Floating = true;
+        public bool IsFloating => Floating && !(Context is Activity a && ReferenceEquals(a.Window, this));
         public bool IsActive => ReferenceEquals(Host.Current?.Window, this) || Host.Dialogs.Exists(d => ReferenceEquals(d.Window, this));
 
         public void SetLayout(int width, int height)

@@ -18,6 +18,7 @@ namespace Android.App
         {
             Context = context;
             Window = Host.NewWindow(context);
+            Window.Floating = AppResources.StyleItem(themeResId, "android:windowIsFloating") != "false";
         }
 
         public Context Context { get; }

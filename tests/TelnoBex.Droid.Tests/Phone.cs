@@ -1,0 +1,60 @@
+// The tests' phone: starts the app afresh on the Android stand-in, as the launcher does, and
+// offers the few moves a finger makes that Host has no word for.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Android.Views;
+using AndroidStandIn;
+using ProPresenter;
+using TelnoBex.Droid;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelnoBex.Droid.Tests
+{
+    public static class Phone
+    {
+        // The app's classes keep their state in statics; a new start is a new process on a phone.
+        static readonly Type[] Stateful =
+        {
+            typeof(App), typeof(MainActivity), typeof(HomeViewFragment), typeof(InteractiveDesignActivity),
+            typeof(PresentationListFragement), typeof(InteractiveDesignListActivity),
+            typeof(ObjectFinder), typeof(Favorites), typeof(ObjectIndex),
+        };
+
+        static readonly (FieldInfo field, object value)[] Initial = Stateful
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToArray();
+
+        public static MainActivity Start(Action beforeLaunch = null, bool closeWelcome = true)
+        {
+            Host.Reset();
+            foreach (var (field, value) in Initial)
+            {
+                bool fresh = value != null && !(value is string) && !field.FieldType.IsValueType
+                    && field.FieldType.GetConstructor(Type.EmptyTypes) != null;
+                field.SetValue(null, fresh ? Activator.CreateInstance(field.FieldType) : value);
+            }
+            beforeLaunch?.Invoke();
+            Host.Launch();
+            Host.Advance(1000);
+            if (closeWelcome) Assert.True(Host.Tap("OK"), Host.Screen());
+            return (MainActivity)Host.Current;
+        }
+
+        public static View Decor => Host.Current.Window.DecorView;
+
+        // The four home buttons carry no text, only their ids 1 to 4.
+        public static void TapHomeButton(int id)
+        {
+            Assert.True(ViewTree.Click(Decor.FindViewById(id)));
+            Host.RunUntilIdle();
+        }
+
+        public static bool ScreenShows(string text) => Host.Screen().Contains(text);
+
+        public static string DocumentFile(string name) => Path.Combine(App.documentDir, name);
+    }
+}
