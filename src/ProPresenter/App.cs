@@ -207,11 +207,10 @@ namespace ProPresenter
                 if (end >= 0) host = host.Substring(0, end);
                 if (host.Length == 0) return false;
 
-                IPAddress[] addresses = Dns.GetHostAddresses(host);
-                if (addresses.Length == 0) return false;
-                using (TcpClient client = new TcpClient(addresses[0].AddressFamily))
+                IPAddress address = IPAddress.Parse(Java.Net.InetAddress.GetByName(host).HostAddress);
+                using (TcpClient client = new TcpClient(address.AddressFamily))
                 {
-                    var connect = client.ConnectAsync(addresses[0], 80);
+                    var connect = client.ConnectAsync(address, 80);
                     return connect.Wait(1500) && client.Connected;
                 }
             }

@@ -46,6 +46,8 @@ namespace AndroidStandIn
         public static double Longitude { get; set; }
         public static string DeviceId { get; set; }
         public static string Root { get; set; }
+        // The device's hosts table (name -> address), asked before DNS by Java.Net.InetAddress.
+        public static Dictionary<string, string> Hosts { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         // From the app's manifest in the output folder.
         public static string PackageName
@@ -77,6 +79,7 @@ namespace AndroidStandIn
             Density = 2f;
             SdkInt = 33;
             DeniedPermissions.Clear();
+            Hosts.Clear();
             Latitude = 37.4220;
             Longitude = -122.0841;
             DeviceId = "5f2c9a1e7b3d4c60";

@@ -76,5 +76,25 @@ namespace Java.Interop { internal static class CoreNamespace { } }
 namespace Java.Util { internal static class CoreNamespace { } }
 namespace Java.Util.Concurrent { internal static class CoreNamespace { } }
 namespace Java.Nio { internal static class CoreNamespace { } }
-namespace Java.Net { internal static class CoreNamespace { } }
+namespace Java.Net
+{
+    // Stand-in for java.net.InetAddress: a name resolves through the device's hosts table (Host.Hosts), then DNS.
+    public class InetAddress : Java.Lang.Object
+    {
+        InetAddress(string address) { HostAddress = address; }
+        public string HostAddress { get; }
+
+        public static InetAddress GetByName(string host)
+        {
+            if (AndroidStandIn.Host.Hosts.TryGetValue(host, out string address)) return new InetAddress(address);
+            try { return new InetAddress(System.Net.Dns.GetHostAddresses(host)[0].ToString()); }
+            catch (System.Exception e) { throw new UnknownHostException(host + ": " + e.Message); }
+        }
+    }
+
+    public class UnknownHostException : Java.IO.IOException
+    {
+        public UnknownHostException(string message) : base(message) { }
+    }
+}
 namespace Java.Security { internal static class CoreNamespace { } }

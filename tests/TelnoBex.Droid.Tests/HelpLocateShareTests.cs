@@ -1,0 +1,81 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Android.Graphics;
+using AndroidStandIn;
+using ProPresenter;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace TelnoBex.Droid.Tests
+{
+    public class HelpLocateShareTests
+    {
+        [Fact]
+        public void HelpOpensAPresentFileInThePdfViewerAndOffersToDownloadAMissingOne()
+        {
+            Phone.Start();
+            // The update check asks www.ntp.org; here it is the device itself, and a file over 500 kB is current.
+            Host.Hosts["www.ntp.org"] = "127.0.0.1";
+            File.WriteAllBytes(Phone.DocumentFile(App.helpFile), new byte[600000]);
+
+            Assert.True(Host.Tap("Help"));
+            Assert.True(Host.Tap("Help"), Host.Screen());
+            var (intent, _) = Assert.Single(Host.Intents);
+            Assert.Equal(Android.Content.Intent.ActionView, intent.Action);
+            Assert.Equal("application/pdf", intent.Type);
+            Assert.EndsWith(App.helpFile, intent.Data.ToString());
+
+            // The zone maps are not on the device: the download prompt.
+            Assert.True(Host.Tap("Help"));
+            Assert.True(Host.Tap("Climate Zone Maps"));
+            Assert.True(Phone.ScreenShows("Press OK To Download The Current Help Documents"), Host.Screen());
+        }
+
+        [Fact]
+        public void LocateShowsTheLocatorPageForThePositionOrAsksForPermission()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 80);
+            server.Start();
+            try
+            {
+                Phone.Start();
+                Host.Hosts["www.vendor.example"] = "127.0.0.1";
+                Host.Latitude = 51.5;
+                Host.Longitude = -0.25;
+                Phone.TapHomeButton(4);
+                string screen = Host.Screen();
+                Assert.Contains("[Dialog: RalraDex Locator]", screen);
+                Assert.Contains("WebView http://vendor.example/IMX/App_Locate/Trac.php?Lat=51.5&Long=-0.25&Dist=100", screen);
+            }
+            finally { server.Stop(); }
+
+            Phone.Start(() => Host.DeniedPermissions.Add(Android.Manifest.Permission.AccessFineLocation));
+            Phone.TapHomeButton(4);
+            Assert.True(Phone.ScreenShows("[Dialog: Permissions Needed]"), Host.Screen());
+        }
+
+        [Fact]
+        public void ShareListsTheSavedDesignsAndSharesThePickedOnesPicture()
+        {
+            Phone.Start();
+            File.WriteAllBytes(Phone.DocumentFile("Garden.plcd"), new byte[10]);
+            File.WriteAllBytes(Phone.DocumentFile("Bare.plcd"), new byte[10]);
+            using (var bitmap = Bitmap.CreateBitmap(80, 60, Bitmap.Config.Argb8888))
+            using (var file = File.Create(System.IO.Path.Combine(App.thumbnailDir, "garden.jpg")))
+                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 90, file);
+
+            Phone.TapHomeButton(3);
+            Assert.True(Phone.ScreenShows("Bare"), Host.Screen());
+            Assert.True(Host.Tap("Garden"), Host.Screen());
+            var request = Assert.IsType<ShareFileRequest>(Assert.Single(Host.Requests));
+            Assert.Equal("garden.jpg", System.IO.Path.GetFileName(request.File.FullPath));
+            Assert.NotNull(BitmapFactory.DecodeFile(request.File.FullPath));
+
+            Phone.TapHomeButton(3);
+            Assert.True(Host.Tap("Bare"));
+            Assert.Contains("Please Save Design", Host.Toasts.Last());
+        }
+    }
+}
