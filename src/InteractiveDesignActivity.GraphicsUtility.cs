@@ -68,6 +68,7 @@ namespace TelnoBex.Droid
 
             // Scaled to exactly w x h, then turned upright for the EXIF orientation: 3 by 180, 6 by
             // 90 and 8 by 270 degrees (the last two give an h x w bitmap); 1 or others stay as is.
+            // RoateBackground passes degrees: 180, 90 and 270 turn the same way.
             public static Bitmap ScaleBitmapXY(Bitmap bitmap, int w, int h, bool bOpaque, int exifOrientation)
             {
                 if (bitmap == null || bitmap.Width < 1 || bitmap.Height < 1) return null;
@@ -75,15 +76,15 @@ namespace TelnoBex.Droid
                 m.SetScale((float)w / bitmap.Width, (float)h / bitmap.Height);
                 switch (exifOrientation)
                 {
-                    case 3:
+                    case 3: case 180:
                         m.PostRotate(180);
                         m.PostTranslate(w, h);
                         return DrawInto(bitmap, w, h, m, bOpaque);
-                    case 6:
+                    case 6: case 90:
                         m.PostRotate(90);
                         m.PostTranslate(h, 0);
                         return DrawInto(bitmap, h, w, m, bOpaque);
-                    case 8:
+                    case 8: case 270:
                         m.PostRotate(270);
                         m.PostTranslate(0, w);
                         return DrawInto(bitmap, h, w, m, bOpaque);

@@ -133,6 +133,7 @@ namespace AndroidStandIn
                     m = queue[0];
                     queue.RemoveAt(0);
                 }
+                LayoutWindows(); // a layout asked for runs before later posts, as Android's traversal does
                 m.Action();
             }
         }
