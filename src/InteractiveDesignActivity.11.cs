@@ -875,7 +875,7 @@ namespace TelnoBex.Droid
 
                             // Steps over 0.75 px count as movement. Smaller steps during a press
                             // inside the item keep bIsMoving false.
-                            if (deltaX > 0.75f || deltaY > 0.75f)
+                            if (Math.Abs(deltaX) > 0.75f || Math.Abs(deltaY) > 0.75f)
                             {
                                 _ida.bIsMoving = true;
 

@@ -172,7 +172,10 @@ namespace TelnoBex.Droid
                     this.View.Post(() =>
                     {
 
-                        shownObject = lo; shownBitmap = bmp; shownGrid = gv; shownCategories = dlg;
+                        shownObject = lo;
+                        shownBitmap = bmp;
+                        shownGrid = gv;
+                        shownCategories = dlg;
                         scrollDialog = new Android.App.Dialog(this.View.Context, Resource.Style.ImageDialog);
                         scrollDialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
                         scrollDialog.Window.SetBackgroundDrawable(new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.Argb(0, 255, 255, 255)));
@@ -318,7 +321,7 @@ namespace TelnoBex.Droid
                                 if (imgObject != null)
                                 {
                                     Toast.MakeText(this.View.Context, imgObject.Name + " Image ", ToastLength.Short).Show();
-                                    ShowHttpImageSelectedDialog(imgObject, httpgrid, dlg);
+                                    OnLibraryImageClick(httpgrid, dlg, ie);
                                 }
                             }
                         }

@@ -80,7 +80,17 @@ namespace TelnoBex.Droid
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
         {
-            View row = convertView ?? _inflater.Inflate(_groupLayout, parent, false);
+            View row = convertView;
+            if (row == null)
+            {
+                row = _inflater.Inflate(_groupLayout, parent, false);
+                // A touch on a group row leaves no selected item, so its long press drags nothing.
+                row.Touch += (sender, e) =>
+                {
+                    if (e.Event.Action == MotionEventActions.Down) _selected = null;
+                    e.Handled = false;
+                };
+            }
             row.FindViewById<TextView>(_groupText).Text = _groups[groupPosition];
             return row;
         }

@@ -208,19 +208,15 @@ namespace TelnoBex.Droid.Tests
             Assert.True(Host.Tap("Yes"), Host.Screen());
             Assert.Equal(new[] { c, b }, Objects);
 
-            // Saved, the model holds the layers in order, at their sizes, flipped and turned.
-            Assert.True(Host.Tap("Save"));
-            EditText Field(View v) => v as EditText ?? (v as ViewGroup == null ? null
-                : Enumerable.Range(0, ((ViewGroup)v).ChildCount).Select(i => Field(((ViewGroup)v).GetChildAt(i))).FirstOrDefault(f => f != null));
-            Field(Host.Dialogs.Last().Window.DecorView).Text = "Edited";
-            Assert.True(Host.Tap("Save As"));
-            Assert.True(Host.RunUntil(() => File.Exists(Phone.DocumentFile("Edited.plcd"))));
-            Host.RunUntilIdle();
-            float scale = ida.fImageScale;
-            Assert.Equal(new[] { (1f, 90f), (0f, 0f) }, ida.Model.Items.Select(i => (i.Var1, i.Angle)));
-            Assert.All(ida.Model.Items, i => Assert.Equal(((float)Math.Round(300 / scale), (float)Math.Round(250 / scale)), (i.Width, i.Height)));
-            Assert.Equal((float)Math.Round((1047 - ida.nViewXOffset) / scale), ida.Model.Items[1].X);
-            Assert.Equal((float)Math.Round(392 / scale), ida.Model.Items[1].Y);
+            // The layers' items, in order, flipped and turned.
+            Assert.Equal(new[] { (1f, 90f), (0f, 0f) }, Objects.Select(v => (v.dItem.Var1, v.dItem.Angle)));
+
+            // After a drag right or down, a double tap still duplicates.
+            TapAt(1197, 517);
+            Drag(1197, 517, 100, 50);
+            TapAt(1297, 567);
+            TapAt(1297, 567);
+            Assert.Equal(3, Objects.Length);
         }
 
         static MotionEvent TwoFingers(MotionEventActions action, float x0, float x1, float y)

@@ -2,12 +2,15 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Xml.Linq;
 using System.Threading;
 using Android.Views;
 using Android.Widget;
 using AndroidStandIn;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Data.Sqlite;
+using Plugin.InAppBilling;
 using ProPresenter;
 using Xunit;
 
@@ -64,19 +67,50 @@ namespace TelnoBex.Droid.Tests
             var spruce = Placed(ed, "Blue Spruce");
             Assert.Equal(1200, spruce.GetX() + spruce.Width / 2);
             Assert.Equal(500, spruce.GetY() + spruce.Height / 2);
+
+            // The drop hid the gallery; the next Gallery tap shows it. A long press on a category row drags nothing.
+            Assert.True(Host.Tap("Gallery"));
+            Assert.True(Phone.ScreenShows("Hardscape"), Host.Screen());
+            ViewTree.LongClick(ViewTree.FindByText(gallery, "Hardscape"));
+            Assert.False(ViewTree.Drop(Find<ExpandableListView>(gallery), 800, 500));
+            Assert.Equal(2, Objects(ed).Length);
         }
 
         [Fact]
         public void LibraryListsTheZonesObjectsSearchesAndAddsAnImageToTheDesignAndFavourites()
         {
-            var ed = NewDesign();
+            // Zones 1 and 2 and a name chosen; the image library bought, then a new start on the same device.
+            Phone.Start();
+            string device = Host.Root;
+            Settings z = App.Settings;
+            z.Zone3 = z.Zone4 = z.Zone5 = z.Zone6 = z.Zone7 = z.Zone8 = z.Zone9 = z.Zone10 = false;
+            z.Name = "Ann Lee";
+            z.Write();
+            Phone.Start(() =>
+            {
+                Host.Root = device;
+                CrossInAppBilling.RecordPurchaseForTest(MainActivity.ImageLibraryProductId);
+            }, closeWelcome: false);
+            Host.RunUntil(() => !App.bIsInTrial);
+            Assert.False(App.bIsInTrial);
+            Assert.Equal(("Ann Lee", false, true), (App.Settings.Name, App.Settings.Zone3, App.Settings.Zone2));
+            Assert.False((bool)XDocument.Load(Path.Combine(App.appdataDir, "Settings.xml")).Root.Element("IsInTrial"));
+            Phone.TapHomeButton(1);
+            Assert.True(Host.Tap("Cancel"), Host.Screen());
+            while (Host.Dialogs.Count > 0 && Host.Tap("OK")) { }
+            var ed = MainActivity.designView;
+
             var bitmap = Android.Graphics.Bitmap.CreateBitmap(40, 30, Android.Graphics.Bitmap.Config.Argb8888);
             var png = new MemoryStream();
             bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, png);
             var asked = new ConcurrentQueue<string>();
-            // The catalogue server on port 80, which also answers the job's reachability check of google.com.
+            // The catalogue server, on a free port.
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string catalogue = "127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
             using var server = new HttpListener();
-            server.Prefixes.Add("http://127.0.0.1:80/");
+            server.Prefixes.Add("http://" + catalogue + "/");
             server.Start();
             new Thread(() =>
             {
@@ -90,18 +124,17 @@ namespace TelnoBex.Droid.Tests
                     }
                     catch { }
             }) { IsBackground = true }.Start();
-            Host.Hosts["google.com"] = "127.0.0.1";
+            using var reachable = Phone.Reachable("google.com");
             Assert.True(ObjectFinder.Instance.EnsureDatabase());
             using (var db = new SqliteConnection("Data Source=" + App.DBFile + ";Pooling=False"))
             {
                 db.Open();
                 var update = db.CreateCommand();
-                update.CommandText = "UPDATE objects SET image_url = replace(image_url, 'images.example', '127.0.0.1'), " +
-                    "thumb_url = replace(thumb_url, 'images.example', '127.0.0.1')";
+                update.CommandText = "UPDATE objects SET image_url = replace(image_url, 'images.example', $c), " +
+                    "thumb_url = replace(thumb_url, 'images.example', $c)";
+                update.Parameters.AddWithValue("$c", catalogue);
                 update.ExecuteNonQuery();
             }
-            Settings z = App.Settings;
-            z.Zone3 = z.Zone4 = z.Zone5 = z.Zone6 = z.Zone7 = z.Zone8 = z.Zone9 = z.Zone10 = false;
 
             Assert.True(Host.Tap("Library"));
             Host.Advance(1000);
@@ -117,6 +150,9 @@ namespace TelnoBex.Droid.Tests
             Assert.True(Phone.ScreenShows("Paper Birch"));
             Assert.False(Phone.ScreenShows("Red Maple"));
             Assert.True(Host.Tap("Paper Birch"));
+            Assert.True(Phone.ScreenShows("Getting full size image"), Host.Screen());
+            Host.Advance(1000);
+            Assert.True(Host.RunUntil(() => Phone.ScreenShows("Add Image To Design")), Host.Screen());
             Assert.True(Host.Tap("Add Image To Design"), Host.Screen());
             var item = ed.Model.Items.Single(i => i.Common == "Paper Birch");
             Assert.True(File.Exists(Path.Combine(ed.Model.BaseDirectory, "Trees", "paper_birch.png")));

@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Android.Graphics;
 using AndroidStandIn;
 using ProPresenter;
@@ -36,12 +34,9 @@ namespace TelnoBex.Droid.Tests
         [Fact]
         public void LocateShowsTheLocatorPageForThePositionOrAsksForPermission()
         {
-            var server = new TcpListener(IPAddress.Loopback, 80);
-            server.Start();
-            try
+            Phone.Start();
+            using (Phone.Reachable("www.vendor.example"))
             {
-                Phone.Start();
-                Host.Hosts["www.vendor.example"] = "127.0.0.1";
                 Host.Latitude = 51.5;
                 Host.Longitude = -0.25;
                 Phone.TapHomeButton(4);
@@ -49,7 +44,6 @@ namespace TelnoBex.Droid.Tests
                 Assert.Contains("[Dialog: RalraDex Locator]", screen);
                 Assert.Contains("WebView http://vendor.example/IMX/App_Locate/Trac.php?Lat=51.5&Long=-0.25&Dist=100", screen);
             }
-            finally { server.Stop(); }
 
             Phone.Start(() => Host.DeniedPermissions.Add(Android.Manifest.Permission.AccessFineLocation));
             Phone.TapHomeButton(4);

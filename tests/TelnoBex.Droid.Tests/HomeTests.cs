@@ -51,9 +51,9 @@ namespace TelnoBex.Droid.Tests
             Assert.True(Host.Tap("Home"));
             Assert.Null(MainActivity.designView);
 
-            // Back after a pause: the home screen offers the last design, Yes reopens it.
-            App.bDidPause = true;
-            MainActivity.homeView.OnResume();
+            // Back after the home key: the home screen offers the last design, Yes reopens it.
+            Host.Home();
+            Host.Reopen();
             Host.Advance(1000);
             Assert.Contains("[Dialog: Resume Previous Project?]", Host.Screen());
             Assert.True(Host.Tap("Yes"));

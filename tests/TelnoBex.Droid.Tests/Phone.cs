@@ -3,6 +3,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Android.Views;
 using AndroidStandIn;
@@ -54,6 +56,17 @@ namespace TelnoBex.Droid.Tests
         }
 
         public static bool ScreenShows(string text) => Host.Screen().Contains(text);
+
+        // The reachability check connects to port 80 of the host it names, here this machine: a listener of the test's
+        // own answers, or, when stubs/servers/start's servers run, theirs (null then).
+        public static TcpListener Reachable(string host)
+        {
+            Host.Hosts[host] = "127.0.0.1";
+            var listener = new TcpListener(IPAddress.Loopback, 80);
+            try { listener.Start(); }
+            catch (SocketException) { return null; }
+            return listener;
+        }
 
         public static string DocumentFile(string name) => Path.Combine(App.documentDir, name);
     }

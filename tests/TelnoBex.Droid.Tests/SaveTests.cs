@@ -109,8 +109,7 @@ namespace TelnoBex.Droid.Tests
         public void StoppingTheEditorAutoSavesANewDesign()
         {
             NewDesignWith("Red Maple");
-            Host.Current.Finish();
-            Host.RunUntilIdle();
+            Host.Home();
             Assert.Equal(new[] { "Red Maple" }, LayoutItems(Entries(Phone.DocumentFile("New Design 1.plcd")), "New Design 1"));
         }
 

@@ -254,6 +254,30 @@ namespace AndroidStandIn
             RunUntilIdle();
         }
 
+        // The home key: the foreground activity (and its fragments) paused and stopped.
+        public static void Home()
+        {
+            Post(() =>
+            {
+                Activity a = Current;
+                if (a?.State == 3) a.PerformPause();
+                if (a?.State == 2) a.PerformStop();
+            });
+            RunUntilIdle();
+        }
+
+        // The app's icon tapped again: the stopped foreground activity restarted and resumed.
+        public static void Reopen()
+        {
+            Post(() =>
+            {
+                Activity a = Current;
+                if (a?.State == 1) a.PerformStart(true);
+                if (a?.State == 2) a.PerformResume();
+            });
+            RunUntilIdle();
+        }
+
         // The top window and what lies under it, bottom first, then the last toast.
         public static string Screen()
         {
@@ -269,7 +293,7 @@ namespace AndroidStandIn
             return sb.ToString();
         }
 
-        // Starts afresh: activities finished, windows, queue and records cleared, settings back to defaults (a new device folder).
+        // Starts afresh: activities finished, windows, queue and records (purchases too) cleared, settings back to defaults (a new device folder).
         public static void Reset()
         {
             Run(() =>
@@ -297,6 +321,7 @@ namespace AndroidStandIn
             Broadcasts.Clear();
             lock (Requests) Requests.Clear();
             Gallery.Clear();
+            lock (Plugin.InAppBilling.CrossInAppBilling.Current.Recorded) Plugin.InAppBilling.CrossInAppBilling.Current.Recorded.Clear();
             Application = null;
             Interlocked.Exchange(ref now, 0);
             poolBaseline = PoolThreadsInUse();
