@@ -48,8 +48,6 @@ namespace Android.Dialog
 
         public override int Count { get { return Rows().Count; } }
 
-        public override Java.Lang.Object GetItem(int position) { return null; }
-
         public override long GetItemId(int position) { return position; }
 
         // Section headers take no taps.

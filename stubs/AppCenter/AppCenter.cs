@@ -1,3 +1,2 @@
-// Stand-in for Microsoft.AppCenter (Analytics, Crashes): namespaces only, as the app imports them.
+// Stand-in for Microsoft.AppCenter (Analytics): namespace only, as the app imports it.
 namespace Microsoft.AppCenter.Analytics { internal static class NamespacePlaceholder { } }
-namespace Microsoft.AppCenter.Crashes { internal static class NamespacePlaceholder { } }

@@ -32,11 +32,6 @@ namespace UrlImageViewHelper
         static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         static int _running, _generation;
 
-        public static void SetUrlDrawable(this ImageView imageView, string url, int defaultResource)
-        {
-            SetUrlDrawable(imageView, url, defaultResource, null);
-        }
-
         public static void SetUrlDrawable(this ImageView imageView, string url, int defaultResource,
             Action<ImageView, Bitmap, string, bool> callback)
         {

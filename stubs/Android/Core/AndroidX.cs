@@ -1,7 +1,5 @@
-// Stand-in for the AndroidX parts the app names: FileProvider, ContextCompat, ActivityCompat, and namespaces only `using` lines need.
-using Android.App;
+// Stand-in for the AndroidX parts the app names: FileProvider, and namespaces only `using` lines need.
 using Android.Content;
-using Android.Content.PM;
 
 namespace AndroidX.Core.Content
 {
@@ -9,21 +7,6 @@ namespace AndroidX.Core.Content
     {
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
             Android.Net.Uri.Parse("content://" + authority + "/" + file.AbsolutePath.TrimStart('/'));
-    }
-
-    public static class ContextCompat
-    {
-        public static Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
-        public static int GetColor(Context context, int id) => AndroidStandIn.AppResources.ColorOf(id);
-    }
-}
-
-namespace AndroidX.Core.App
-{
-    public static class ActivityCompat
-    {
-        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) =>
-            activity.RequestPermissions(permissions, requestCode);
     }
 }
 

@@ -89,6 +89,5 @@ namespace Android.Hardware.Usb { internal static class CoreNamespace { } }
 namespace Android.Locations { internal static class CoreNamespace { } }
 namespace Android.Renderscripts { internal static class CoreNamespace { } }
 namespace Android.Speech.Tts { internal static class CoreNamespace { } }
-namespace Android.Text { internal static class CoreNamespace { } }
 namespace Android.Text.Method { internal static class CoreNamespace { } }
 namespace Android.Text.Style { internal static class CoreNamespace { } }

@@ -11,29 +11,14 @@ namespace Android.Runtime
 
 namespace Android.Util
 {
-    public static class Log
-    {
-        public static int Debug(string tag, string msg) => Write("D", tag, msg);
-        public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
-        public static int Error(string tag, string msg) => Write("E", tag, msg);
-
-        static int Write(string level, string tag, string msg)
-        {
-            string line = level + "/" + tag + ": " + msg;
-            Console.Error.WriteLine(line);
-            return line.Length;
-        }
-    }
-
-    public enum DisplayMetricsDensity { Low = 120, Medium = 160, Tv = 213, High = 240, Xhigh = 320, Xxhigh = 480, Xxxhigh = 640 }
+    // Only a `using` alias names it.
+    public static class Log { }
 
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
         public float Density { get; set; }
-        public DisplayMetricsDensity DensityDpi { get; set; }
     }
 
     public interface IAttributeSet { }

@@ -22,7 +22,6 @@ namespace Android.Graphics
         {
             public static readonly CompressFormat Jpeg = new CompressFormat("JPEG", SKEncodedImageFormat.Jpeg);
             public static readonly CompressFormat Png = new CompressFormat("PNG", SKEncodedImageFormat.Png);
-            public static readonly CompressFormat Webp = new CompressFormat("WEBP", SKEncodedImageFormat.Webp);
             readonly string name;
             internal readonly SKEncodedImageFormat Format;
             CompressFormat(string name, SKEncodedImageFormat format) { this.name = name; Format = format; }
@@ -75,11 +74,6 @@ namespace Android.Graphics
         }
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(Blank(width, height, config), true);
-
-        public static Bitmap CreateBitmap(Bitmap source) => CreateBitmap(source, 0, 0, source.Width, source.Height);
-
-        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height) =>
-            CreateBitmap(source, x, y, width, height, null, false);
 
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {

@@ -18,9 +18,6 @@ namespace Android.Graphics
             c = new SKCanvas(bitmap.Sk);
         }
 
-        public int Width => bitmap.Width;
-        public int Height => bitmap.Height;
-
         public int Save() => c.Save();
 
         public void Restore()
@@ -41,7 +38,6 @@ namespace Android.Graphics
         }
 
         public bool ClipRect(float left, float top, float right, float bottom) => Clip(new SKRect(left, top, right, bottom));
-        public bool ClipRect(Rect rect) => Clip(new SKRect(rect.Left, rect.Top, rect.Right, rect.Bottom));
 
         public void DrawColor(Color color) => c.DrawColor(new SKColor(unchecked((uint)(int)color)), SKBlendMode.SrcOver);
 
@@ -76,9 +72,6 @@ namespace Android.Graphics
             Image(bitmap, Whole(bitmap, null), SKRect.Create(left, top, bitmap.Width, bitmap.Height), paint);
 
         public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) =>
-            Image(bitmap, Whole(bitmap, src), new SKRect(dst.Left, dst.Top, dst.Right, dst.Bottom), paint);
-
-        public void DrawBitmap(Bitmap bitmap, Rect src, RectF dst, Paint paint) =>
             Image(bitmap, Whole(bitmap, src), new SKRect(dst.Left, dst.Top, dst.Right, dst.Bottom), paint);
 
         public void DrawBitmap(Bitmap bitmap, Matrix matrix, Paint paint)

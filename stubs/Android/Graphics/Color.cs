@@ -8,15 +8,12 @@ namespace Android.Graphics
         readonly int argb;
 
         public Color(int argb) { this.argb = argb; }
-        public Color(int r, int g, int b) : this(r, g, b, 255) { }
         public Color(int r, int g, int b, int a) { argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff); }
 
         public byte A => (byte)(argb >> 24);
         public byte R => (byte)(argb >> 16);
         public byte G => (byte)(argb >> 8);
         public byte B => (byte)argb;
-
-        public int ToArgb() => argb;
 
         public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
 
@@ -25,8 +22,6 @@ namespace Android.Graphics
         public bool Equals(Color other) => argb == other.argb;
         public override bool Equals(object obj) => obj is Color c && c.argb == argb;
         public override int GetHashCode() => argb;
-        public static bool operator ==(Color a, Color b) => a.argb == b.argb;
-        public static bool operator !=(Color a, Color b) => a.argb != b.argb;
         public override string ToString() => $"Color [A={A}, R={R}, G={G}, B={B}]";
 
         static Color Of(uint argb) => new Color(unchecked((int)argb));

@@ -16,7 +16,6 @@ namespace Android.Database
         int Count { get; }
         bool MoveToFirst();
         int GetColumnIndex(string columnName);
-        int GetColumnIndexOrThrow(string columnName);
         string GetString(int columnIndex);
         int GetInt(int columnIndex);
         void Close();
@@ -47,13 +46,6 @@ namespace Android.Database
 
         public bool MoveToFirst() => MoveTo(0);
         public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
-
-        public int GetColumnIndexOrThrow(string columnName)
-        {
-            int i = GetColumnIndex(columnName);
-            if (i < 0) throw AndroidStandIn.JavaErrors.IllegalArgument("column '" + columnName + "' does not exist");
-            return i;
-        }
 
         object Value(int column)
         {

@@ -12,12 +12,10 @@ namespace Android.Graphics.Drawables
 
         public Rect Bounds { get => bounds; set => SetBounds(value.Left, value.Top, value.Right, value.Bottom); }
         public void SetBounds(int left, int top, int right, int bottom) => bounds.Set(left, top, right, bottom);
-        public void SetBounds(Rect bounds) => SetBounds(bounds.Left, bounds.Top, bounds.Right, bounds.Bottom);
 
         public virtual int IntrinsicWidth => -1;
         public virtual int IntrinsicHeight => -1;
         public virtual int Alpha { get; set; } = 255;
-        public void SetAlpha(int alpha) { Alpha = alpha; }
 
         public abstract void Draw(Canvas canvas);
     }
@@ -49,7 +47,6 @@ namespace Android.Graphics.Drawables
     {
         readonly Paint paint = new Paint();
 
-        public BitmapDrawable(Bitmap bitmap) { Bitmap = bitmap; }
         public BitmapDrawable(Android.Content.Res.Resources res, Bitmap bitmap) { Bitmap = bitmap; }
 
         public Bitmap Bitmap { get; }

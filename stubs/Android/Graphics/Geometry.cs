@@ -19,7 +19,6 @@ namespace Android.Graphics
 
         public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 
-        public bool Contains(int x, int y) => Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom;
         public bool Contains(int left, int top, int right, int bottom) =>
             Left < Right && Top < Bottom && Left <= left && Top <= top && Right >= right && Bottom >= bottom;
         public bool Intersects(int left, int top, int right, int bottom) =>
@@ -37,10 +36,6 @@ namespace Android.Graphics
         public float Right { get; set; }
         public float Bottom { get; set; }
 
-        public float Width() => Right - Left;
-        public float Height() => Bottom - Top;
-        public float CenterX() => (Left + Right) * 0.5f;
-        public float CenterY() => (Top + Bottom) * 0.5f;
         public void Set(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
 
         public bool Intersects(float left, float top, float right, float bottom) =>

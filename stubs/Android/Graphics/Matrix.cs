@@ -30,13 +30,9 @@ namespace Android.Graphics
         public void SetScale(float sx, float sy) { M = SKMatrix.CreateScale(sx, sy); }
         public void SetTranslate(float dx, float dy) { M = SKMatrix.CreateTranslation(dx, dy); }
 
-        bool Pre(SKMatrix other) { M = SKMatrix.Concat(M, other); return true; }
         bool Post(SKMatrix other) { M = SKMatrix.Concat(other, M); return true; }
 
-        public bool PreScale(float sx, float sy) => Pre(SKMatrix.CreateScale(sx, sy));
-        public bool PostScale(float sx, float sy) => Post(SKMatrix.CreateScale(sx, sy));
         public bool PostRotate(float degrees) => Post(Rotation(degrees, 0, 0));
-        public bool PostRotate(float degrees, float px, float py) => Post(Rotation(degrees, px, py));
         public bool PostTranslate(float dx, float dy) => Post(SKMatrix.CreateTranslation(dx, dy));
     }
 

@@ -33,7 +33,6 @@ namespace Android.Graphics
         public bool FilterBitmap { get; set; } = true;
         public bool Dither { get; set; }
 
-        public Style GetStyle() => style;
         public void SetStyle(Style style) { this.style = style ?? Style.Fill; }
         public Shader SetShader(Shader shader) { this.shader = shader; return shader; }
 
@@ -59,7 +58,6 @@ namespace Android.Graphics
         {
             public static readonly TileMode Clamp = new TileMode(SKShaderTileMode.Clamp);
             public static readonly TileMode Repeat = new TileMode(SKShaderTileMode.Repeat);
-            public static readonly TileMode Mirror = new TileMode(SKShaderTileMode.Mirror);
             internal readonly SKShaderTileMode Sk;
             TileMode(SKShaderTileMode sk) { Sk = sk; }
         }
@@ -101,13 +99,7 @@ namespace Android.Graphics
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
-    public class Typeface : Java.Lang.Object
-    {
-        Typeface(TypefaceStyle style) { Style = style; }
-        public TypefaceStyle Style { get; }
-        public static Typeface Default { get; } = new Typeface(TypefaceStyle.Normal);
-        public static Typeface Create(Typeface family, TypefaceStyle style) => style == TypefaceStyle.Normal ? Default : new Typeface(style);
-    }
+    public class Typeface : Java.Lang.Object { }
 
     public enum Format { Opaque = -1, Transparent = -2, Translucent = -3 }
 }

@@ -86,7 +86,6 @@ namespace Android.OS
         public static readonly string DirectoryDcim = "DCIM";
         public static readonly string DirectoryDocuments = "Documents";
         public static readonly string DirectoryPictures = "Pictures";
-        public static readonly string DirectoryDownloads = "Download";
 
         // <Root>/sdcard, made on first use as a device has it.
         public static Java.IO.File ExternalStorageDirectory
@@ -123,10 +122,7 @@ namespace Android.OS
                 ?? throw AndroidStandIn.JavaErrors.IllegalArgument("Invalid path: " + path);
         }
 
-        public long BlockSizeLong => 4096;
         public long AvailableBytes => drive.AvailableFreeSpace;
-        public long TotalBytes => drive.TotalSize;
-        public long AvailableBlocksLong => AvailableBytes / BlockSizeLong;
     }
 }
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Database;
 using Android.Graphics;
-using Android.Util;
 using Android.Views;
 using AndroidStandIn;
 
@@ -345,7 +344,6 @@ namespace Android.Widget
     public class ListView : AbsListView
     {
         public ListView(Context context) : base(context) { }
-        public ListView(Context context, IAttributeSet attrs) : base(context) { }
 
         public bool ItemsCanFocus { get; set; }
     }
@@ -355,7 +353,6 @@ namespace Android.Widget
         internal int numColumns = 1, columnWidth;
 
         public GridView(Context context) : base(context) { }
-        public GridView(Context context, IAttributeSet attrs) : base(context) { }
 
         // auto_fit (-1) fits as many columns of the column width as the width holds (two without a column width).
         internal override int Columns(int width)
@@ -397,7 +394,6 @@ namespace Android.Widget
         readonly Dictionary<(int, int), View> made = new Dictionary<(int, int), View>();
 
         public ExpandableListView(Context context) : base(context) { }
-        public ExpandableListView(Context context, IAttributeSet attrs) : base(context) { }
 
         public event EventHandler<ChildClickEventArgs> ChildClick;
         public event EventHandler<GroupClickEventArgs> GroupClick;
@@ -412,8 +408,6 @@ namespace Android.Widget
             ScrollTo(0, 0);
             InvalidateViews();
         }
-
-        public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
 
         public bool ExpandGroup(int groupPosition)
         {

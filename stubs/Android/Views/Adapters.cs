@@ -19,7 +19,6 @@ namespace Android.Widget
     public interface IAdapter
     {
         int Count { get; }
-        Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         int GetItemViewType(int position);
         View GetView(int position, View convertView, ViewGroup parent);
@@ -37,7 +36,6 @@ namespace Android.Widget
         readonly List<DataSetObserver> observers = new List<DataSetObserver>();
 
         public abstract int Count { get; }
-        public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual bool IsEnabled(int position) => true;
@@ -56,7 +54,6 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
-        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object;
     }
 
     // Rows are the resource layout with the item's text in the given TextView (the root when the id is 0).
@@ -127,11 +124,5 @@ namespace Android.Widget
 
         public void RegisterDataSetObserver(DataSetObserver observer) => observers.Add(observer);
         public void UnregisterDataSetObserver(DataSetObserver observer) => observers.Remove(observer);
-
-        public void NotifyDataSetChanged()
-        {
-            foreach (var o in observers.ToArray())
-                o.OnChanged();
-        }
     }
 }

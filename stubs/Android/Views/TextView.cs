@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
-using Android.Util;
 using Android.Views;
 using AndroidStandIn;
 
@@ -37,7 +36,6 @@ namespace Android.Widget
         int fixedW = -1, fixedH = -1;
 
         public TextView(Context context) : base(context) { textSizePx = 14 * Host.Density; }
-        public TextView(Context context, IAttributeSet attrs) : this(context) { }
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 

@@ -29,12 +29,6 @@ namespace Android.Views
             public MotionEvent Event { get; }
         }
 
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
-
         public class DragEventArgs : EventArgs
         {
             public DragEventArgs(bool handled, DragEvent e) { Handled = handled; Event = e; }
@@ -79,10 +73,8 @@ namespace Android.Views
         Bitmap cache, unscaledCache;
         bool cacheValid;
         EventHandler clickHandlers;
-        EventHandler<LongClickEventArgs> longClickHandlers;
         EventHandler<TouchEventArgs> touchHandlers;
         IOnDragListener dragListener;
-        EventHandler<DragEventArgs> dragHandlers;
 
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { }
@@ -383,12 +375,6 @@ namespace Android.Views
             remove { clickHandlers -= value; }
         }
 
-        public event EventHandler<LongClickEventArgs> LongClick
-        {
-            add { longClickHandlers += value; longClickable = true; }
-            remove { longClickHandlers -= value; }
-        }
-
         public virtual bool PerformClick()
         {
             if (clickHandlers != null)
@@ -399,14 +385,7 @@ namespace Android.Views
             return false;
         }
 
-        public virtual bool PerformLongClick()
-        {
-            if (longClickHandlers == null)
-                return false;
-            var args = new LongClickEventArgs(true);
-            longClickHandlers(this, args);
-            return args.Handled;
-        }
+        public virtual bool PerformLongClick() => false;
 
         public void CancelLongPress()
         {
@@ -475,35 +454,15 @@ namespace Android.Views
         public virtual bool OnGenericMotionEvent(MotionEvent e) => false;
 
         // ---- drag and drop ----
-        public event EventHandler<DragEventArgs> Drag
-        {
-            add { dragListener = null; dragHandlers += value; }
-            remove { dragHandlers -= value; }
-        }
-
-        public void SetOnDragListener(IOnDragListener l)
-        {
-            dragListener = l;
-            dragHandlers = null;
-        }
+        public void SetOnDragListener(IOnDragListener l) => dragListener = l;
 
         public bool StartDrag(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
             => ViewTree.StartDrag(this, data, shadowBuilder, myLocalState);
 
         internal bool DispatchDragEvent(DragEvent e)
         {
-            if (enabled)
-            {
-                if (dragListener != null && dragListener.OnDrag(this, e))
-                    return true;
-                if (dragHandlers != null)
-                {
-                    var args = new DragEventArgs(true, e);
-                    dragHandlers(this, args);
-                    if (args.Handled)
-                        return true;
-                }
-            }
+            if (enabled && dragListener != null && dragListener.OnDrag(this, e))
+                return true;
             return OnDragEvent(e);
         }
 

@@ -248,13 +248,6 @@ namespace AndroidStandIn
             return result;
         }
 
-        // Ends the pending drag without a drop (the finger let go where nothing takes it).
-        public static void CancelDrag()
-        {
-            Host.Post(() => End(false));
-            Host.RunUntilIdle();
-        }
-
         static void End(bool result)
         {
             DragState state = drag;

@@ -17,11 +17,9 @@ namespace Android.App
 
         public Window Window => window ??= Host.NewWindow(this);
         public Intent Intent { get; set; }
-        public Application Application => Host.Application;
         public FragmentManager FragmentManager => fragments ??= new FragmentManager(this);
         public LayoutInflater LayoutInflater => LayoutInflater.FromContext(this);
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed => State < 0;
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -47,13 +45,9 @@ namespace Android.App
 
         public void RunOnUiThread(Action action) => Host.OnMain(action);
 
-        public virtual void SetContentView(int layoutResID) =>
-            SetContentView(LayoutInflater.Inflate(layoutResID, (ViewGroup)Window.DecorView, false));
-
         public virtual void SetContentView(View view) => Host.SetContent(Window, view);
 
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
-        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public override void StartActivity(Intent intent) => Host.StartActivity(this, null, intent, -1);
         public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, null, intent, requestCode);

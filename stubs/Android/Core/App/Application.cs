@@ -2,19 +2,15 @@
 using System;
 using Android.Content;
 using Android.Content.PM;
-using Android.Runtime;
-using AndroidStandIn;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
+    public enum Result { Ok = -1 }
 
     public class Application : ContextWrapper
     {
         public Application() { }
-        public Application(IntPtr javaReference, JniHandleOwnership transfer) { }
 
-        public static Context Context => Host.Application;
         public override Context ApplicationContext => this;
 
         public virtual void OnCreate() { }
@@ -25,7 +21,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Theme { get; set; }
-        public string Icon { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
         public bool ResizeableActivity { get; set; }
@@ -35,9 +30,5 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Theme { get; set; }
-    }
+    public sealed class ApplicationAttribute : Attribute { }
 }

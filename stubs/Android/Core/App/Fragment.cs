@@ -1,7 +1,6 @@
 // Stand-in for android.app.Fragment and ListFragment: state moves in Android's order, the view goes into its container.
 using System;
 using Android.Content;
-using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
 using Android.Views;
@@ -13,22 +12,16 @@ namespace Android.App
     public class Fragment : Java.Lang.Object
     {
         internal int state; // FragmentManager.None .. Resumed
-        internal FragmentManager manager;
         internal bool hasOptionsMenu;
         ViewGroup container;
 
         public Activity Activity { get; internal set; }
-        public Context Context => Activity;
         public Resources Resources => Activity?.Resources;
         public View View { get; private set; }
-        public FragmentManager FragmentManager => manager;
         public int Id { get; internal set; }
-        public string Tag { get; internal set; }
-        public bool IsAdded => manager != null && manager.added.Contains(this);
 
         public void SetHasOptionsMenu(bool hasMenu) => hasOptionsMenu = hasMenu;
 
-        public virtual void OnAttach(Context context) { if (context is Activity a) OnAttach(a); }
         public virtual void OnAttach(Activity activity) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -44,16 +37,9 @@ namespace Android.App
         public virtual void OnLowMemory() { }
         public virtual void OnConfigurationChanged(Configuration newConfig) { }
         public virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 
         public void StartActivity(Intent intent) => Host.StartActivity(Attached, null, intent, -1);
         public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(Attached, this, intent, requestCode);
-
-        public void RequestPermissions(string[] permissions, int requestCode)
-        {
-            _ = Attached;
-            Host.Post(() => OnRequestPermissionsResult(requestCode, permissions, Host.Answer(permissions)));
-        }
 
         Activity Attached => Activity ?? throw new Java.Lang.RuntimeException("Fragment " + GetType().Name + " not attached to Activity");
 

@@ -7,8 +7,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        GrantReadUriPermission = 0x1, GrantWriteUriPermission = 0x2, GrantPersistableUriPermission = 0x40,
-        ClearTask = 0x8000, ReorderToFront = 0x20000, ClearTop = 0x4000000, SingleTop = 0x20000000,
+        GrantReadUriPermission = 0x1, GrantWriteUriPermission = 0x2, ClearTop = 0x4000000,
         NoHistory = 0x40000000, NewTask = 0x10000000
     }
 
@@ -23,20 +22,12 @@ namespace Android.Content
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
         public const string ActionOpenDocumentTree = "android.intent.action.OPEN_DOCUMENT_TREE";
         public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
-        public const string CategoryOpenable = "android.intent.category.OPENABLE";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraStream = "android.intent.extra.STREAM";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
 
         Bundle extras;
 
@@ -57,8 +48,6 @@ namespace Android.Content
         public string DataString => Data?.ToString();
         public string Type { get; private set; }
         public ActivityFlags Flags { get; set; }
-        public Bundle Extras => extras;
-        public System.Collections.Generic.List<string> Categories { get; } = new System.Collections.Generic.List<string>();
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { Type = type; Data = null; return this; }
@@ -66,7 +55,6 @@ namespace Android.Content
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
-        public Intent AddCategory(string category) { Categories.Add(category); return this; }
 
         Intent Put(string name, object value)
         {
@@ -75,17 +63,10 @@ namespace Android.Content
         }
 
         public Intent PutExtra(string name, string value) => Put(name, value);
-        public Intent PutExtra(string name, string[] value) => Put(name, value);
-        public Intent PutExtra(string name, int value) => Put(name, value);
-        public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, Android.Net.Uri value) => Put(name, value);
         public Intent PutExtra(string name, Intent value) => Put(name, value);
 
         object Get(string name) => extras != null && extras.Values.TryGetValue(name, out object v) ? v : null;
-        public string GetStringExtra(string name) => Get(name) as string;
-        public string[] GetStringArrayExtra(string name) => Get(name) as string[];
-        public int GetIntExtra(string name, int defaultValue) => Get(name) is int i ? i : defaultValue;
-        public bool GetBooleanExtra(string name, bool defaultValue) => Get(name) is bool b ? b : defaultValue;
         public Java.Lang.Object GetParcelableExtra(string name) => Get(name) as Java.Lang.Object;
 
         public static Intent CreateChooser(Intent target, string title) =>

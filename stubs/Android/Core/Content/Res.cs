@@ -1,13 +1,12 @@
 // Stand-in for Android.Content.Res (Resources from the host's screen settings and the app's Resource ids, Configuration, AssetManager).
 using System;
 using System.IO;
-using Android.Graphics.Drawables;
 using Android.Util;
 using AndroidStandIn;
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+    public enum Orientation { Portrait = 1, Landscape = 2 }
 
     public class Configuration : Java.Lang.Object
     {
@@ -29,7 +28,6 @@ namespace Android.Content.Res
             WidthPixels = Host.ScreenWidth,
             HeightPixels = Host.ScreenHeight,
             Density = Host.Density,
-            DensityDpi = (DisplayMetricsDensity)(int)(Host.Density * 160),
         };
 
         public Configuration Configuration => new Configuration
@@ -50,10 +48,6 @@ namespace Android.Content.Res
             if (id == StatusBarHeight) return (int)(24 * Host.Density + 0.5f);
             throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
         }
-
-        public Drawable GetDrawable(int id) => DrawableLoader.Load(id);
-
-        public Android.Graphics.Color GetColor(int id) => new Android.Graphics.Color(AppResources.ColorOf(id));
     }
 
     public sealed class AssetManager : Java.Lang.Object

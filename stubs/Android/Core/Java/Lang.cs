@@ -1,21 +1,16 @@
 // Stand-in for Java.Lang (Object with the Xamarin value conversions, JavaSystem, and the types the app's aliases name).
 using System;
-using System.Threading;
 using Android.Runtime;
 
 namespace Java.Lang
 {
     public class Object : IDisposable
     {
-        static long handles;
-        IntPtr handle = new IntPtr(Interlocked.Increment(ref handles));
         readonly object value;
 
         public Object() { }
-        public Object(IntPtr handle, JniHandleOwnership transfer) { if (handle != IntPtr.Zero) this.handle = handle; }
+        public Object(IntPtr handle, JniHandleOwnership transfer) { }
         Object(object value) { this.value = value; }
-
-        public IntPtr Handle => handle;
 
         public void Dispose()
         {
@@ -23,25 +18,16 @@ namespace Java.Lang
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose(bool disposing) { handle = IntPtr.Zero; }
+        protected virtual void Dispose(bool disposing) { }
 
         public override string ToString() => value != null ? Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) : base.ToString();
         public override bool Equals(object obj) => value != null ? obj is Object o && value.Equals(o.value) : base.Equals(obj);
         public override int GetHashCode() => value != null ? value.GetHashCode() : base.GetHashCode();
 
         public static implicit operator Object(int value) => new Object(value);
-        public static implicit operator Object(long value) => new Object(value);
-        public static implicit operator Object(float value) => new Object(value);
-        public static implicit operator Object(double value) => new Object(value);
-        public static implicit operator Object(bool value) => new Object(value);
         public static implicit operator Object(string value) => value == null ? null : new Object(value);
 
         public static explicit operator int(Object o) => Convert.ToInt32(o.value);
-        public static explicit operator long(Object o) => Convert.ToInt64(o.value);
-        public static explicit operator float(Object o) => Convert.ToSingle(o.value);
-        public static explicit operator double(Object o) => Convert.ToDouble(o.value);
-        public static explicit operator bool(Object o) => Convert.ToBoolean(o.value);
-        public static explicit operator string(Object o) => o?.ToString();
     }
 
     public static class JavaSystem
