@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Android.Views;
 using AndroidStandIn;
 using ProPresenter;
@@ -65,6 +66,12 @@ namespace TelnoBex.Droid.Tests
             var listener = new TcpListener(IPAddress.Loopback, 80);
             try { listener.Start(); }
             catch (SocketException) { return null; }
+            // Each connection is closed at once, so other requests to this machine's port 80 fail fast.
+            Task.Run(async () =>
+            {
+                try { while (true) (await listener.AcceptSocketAsync()).Close(); }
+                catch (Exception) { }
+            });
             return listener;
         }
 
