@@ -219,7 +219,7 @@ namespace AndroidStandIn
         {
             var list = new List<(long z, View root, bool modal, string label)>();
             foreach (Dialog d in Dialogs)
-                if (d.Window.DecorView.Visibility == ViewStates.Visible)
+                if (d.Visible)
                     list.Add((zOrder.GetValueOrDefault(d), d.Window.DecorView, true,
                         d.Title != null && !d.Window.HasFeature(WindowFeatures.NoTitle) ? "[Dialog: " + d.Title + "]" : "[Dialog]"));
             foreach (PopupWindow p in Popups)
@@ -247,7 +247,7 @@ namespace AndroidStandIn
         {
             Post(() =>
             {
-                Dialog top = Dialogs.Where(d => d.Window.DecorView.Visibility == ViewStates.Visible).OrderBy(d => zOrder.GetValueOrDefault(d)).LastOrDefault();
+                Dialog top = Dialogs.Where(d => d.Visible).OrderBy(d => zOrder.GetValueOrDefault(d)).LastOrDefault();
                 if (top != null) top.OnBackPressed();
                 else Current?.OnBackPressed();
             });

@@ -47,7 +47,7 @@ namespace Android.Views
         // An activity's own window fills the screen; a dialog's floats unless its theme says otherwise.
         internal bool Floating = true;
         public bool IsFloating => Floating && !(Context is Activity a && ReferenceEquals(a.Window, this));
-        public bool IsActive => ReferenceEquals(Host.Current?.Window, this) || Host.Dialogs.Exists(d => ReferenceEquals(d.Window, this) && DecorView.Visibility == ViewStates.Visible);
+        public bool IsActive => ReferenceEquals(Host.Current?.Window, this) || Host.Dialogs.Exists(d => ReferenceEquals(d.Window, this) && d.Visible);
 
         public void SetLayout(int width, int height)
         {

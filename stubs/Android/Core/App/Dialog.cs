@@ -78,6 +78,9 @@ namespace Android.App
         // Hidden, the dialog still counts as showing, as on Android.
         public virtual void Hide() => Window.DecorView.Visibility = ViewStates.Gone;
 
+        // Shown and not hidden: on the screen, taking taps and the back key.
+        internal bool Visible => Window.DecorView.Visibility == ViewStates.Visible;
+
         public virtual void Dismiss()
         {
             if (!Host.IsMainThread)
