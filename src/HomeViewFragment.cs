@@ -336,7 +336,7 @@ namespace TelnoBex.Droid
 					{
 						if ((App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted) ||
 							(App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted) ||
-							(int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.NearbyWifiDevices) != 0)
+							((int)Build.VERSION.SdkInt >= 33 && (int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.NearbyWifiDevices) != 0))
 						{
 							//no permissions or not all
 							Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this.View.Context);
@@ -398,6 +398,7 @@ namespace TelnoBex.Droid
 									{
 										if (t.IsCanceled || t.IsFaulted)
 										{
+											App.DisposeLoadingView();
 											App.ShowAlertDialog("CyroLix", "Location services not available or can't find your location.\ntry enabling GPS location services on the device or try again.\nA WiFi connection can also help the locator find your location.", false);
 											locate.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
 											locate.Invalidate();
@@ -1625,7 +1626,7 @@ namespace TelnoBex.Droid
 			{
 				ZipConstants.DefaultCodePage = System.Text.Encoding.Default.CodePage;
 
-				var archive = new ZipInputStream(File.OpenRead(zipFilename));
+				using var archive = new ZipInputStream(File.OpenRead(zipFilename));
 				if (archive == null)
 					return false;
 
@@ -1656,7 +1657,7 @@ namespace TelnoBex.Droid
 							if (!Directory.Exists(extractedDirectory)) MXDevice.File.CreateDirectory(extractedDirectory);
 
 							// unzip the actual file and store
-							var streamWriter = new FileStream(fileExtractionPath, FileMode.Create, FileAccess.ReadWrite);
+							using var streamWriter = new FileStream(fileExtractionPath, FileMode.Create, FileAccess.ReadWrite);
 							if ((streamWriter != null) && streamWriter.CanRead)
 							{
 								var dataBuffer = new byte[4096];
@@ -1956,11 +1957,18 @@ namespace TelnoBex.Droid
 					View.PostDelayed(() =>
 					{
 						var helpPath = System.IO.Path.Combine(App.documentDir, App.helpFile);
-						DownloadHelpFile(helpPath, true);
+						ThreadPool.QueueUserWorkItem((object state) =>
+						{
+							bool bDownloaded = DownloadHelpFile(helpPath, true);
 
-						Android.Widget.Toast.MakeText(App._lastcontext, "New Help Documents Downloaded", ToastLength.Long).Show();
+							((Activity)App._lastcontext).RunOnUiThread(() =>
+							{
+								if (bDownloaded)
+									Android.Widget.Toast.MakeText(App._lastcontext, "New Help Documents Downloaded", ToastLength.Long).Show();
 
-						MainActivity.ShowHelpFile(nHelpChoice);
+								MainActivity.ShowHelpFile(nHelpChoice);
+							});
+						});
 					}, 1000);
 				});
 				builder.SetNegativeButton("Cancel", (sender, e) =>
@@ -1983,7 +1991,7 @@ namespace TelnoBex.Droid
 			}
 		}
 
-		void DownloadHelpFile(string sHelp, bool bForceDownload = false)
+		bool DownloadHelpFile(string sHelp, bool bForceDownload = false)
         {
 			if (!System.IO.File.Exists(sHelp) || bForceDownload)
 			{
@@ -1999,10 +2007,10 @@ namespace TelnoBex.Droid
 						nResult = DownloadHelpFromFTP(App.documentDir, sourcePath, App.helpFile);
 
 						sourcePath = "/Help/" + App.helpFileContractorZones;
-						nResult = DownloadHelpFromFTP(App.documentDir, sourcePath, App.helpFileContractorZones);
+						nResult = Math.Min(nResult, DownloadHelpFromFTP(App.documentDir, sourcePath, App.helpFileContractorZones));
 
 						sourcePath = "/Help/" + App.helpFileContractorAbout;
-						nResult = DownloadHelpFromFTP(App.documentDir, sourcePath, App.helpFileContractorAbout);
+						nResult = Math.Min(nResult, DownloadHelpFromFTP(App.documentDir, sourcePath, App.helpFileContractorAbout));
 
 						var addHelp = System.IO.Path.Combine(App.documentDir, App.helpFile);
 						if (System.IO.File.Exists(addHelp))
@@ -2035,10 +2043,10 @@ namespace TelnoBex.Droid
 						{
 							App.DisposeLoadingView();
 						});
-						return;
+						return false;
 					}
 
-					if (nResult == 550)
+					if (nResult == 0)
 					{
 						App.DisposeLoadingView();
 						App.ShowAlertDialog("Unable to Access All Help Files", "Not all help files accessable\nPlease try again later.", false);
@@ -2047,7 +2055,7 @@ namespace TelnoBex.Droid
 						{
 							App.DisposeLoadingView();
 						});
-						return;
+						return false;
 					}
 
 					App.DisposeLoadingView();
@@ -2060,6 +2068,7 @@ namespace TelnoBex.Droid
 
 				App.DisposeLoadingView();
 			}
+			return true;
 		}
 
 
@@ -2302,7 +2311,7 @@ namespace TelnoBex.Droid
 								var thumbInfo = new System.IO.FileInfo(sThumb);
 								if (thumbInfo.FullName.Length > 1)
 								{
-									element.TextBottom = "Last Modified: " + thumbInfo.LastAccessTime.ToString();
+									element.TextBottom = "Last Modified: " + thumbInfo.LastWriteTime.ToString();
 								}
 							}
 							catch

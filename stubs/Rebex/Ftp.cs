@@ -33,6 +33,8 @@ namespace Rebex.Net
         {
             Run(() =>
             {
+                // The name goes through the device's hosts table, as every connection of the phone does.
+                serverName = Java.Net.InetAddress.GetByName(serverName).HostAddress;
                 using (var probe = new TcpClient())
                 {
                     if (!probe.ConnectAsync(serverName, serverPort).Wait(TimeoutMs))

@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Android.Graphics;
 using AndroidStandIn;
 using ProPresenter;
@@ -29,6 +32,26 @@ namespace TelnoBex.Droid.Tests
             Assert.True(Host.Tap("Help"));
             Assert.True(Host.Tap("Climate Zone Maps"));
             Assert.True(Phone.ScreenShows("Press OK To Download The Current Help Documents"), Host.Screen());
+
+            // Yes: the FTP download runs beside the main thread, which answers while the server is slow.
+            Host.Hosts["images.vendor.example"] = "127.0.0.1";
+            var ftp = new TcpListener(IPAddress.Loopback, 21);
+            ftp.Start();
+            bool answered = false;
+            ftp.AcceptSocketAsync().ContinueWith(t =>
+            {
+                var ui = new ManualResetEventSlim();
+                Host.Post(ui.Set);
+                answered = ui.Wait(3000);
+                t.Result.Close();
+                ftp.Stop();
+            });
+            using (Phone.Reachable("www.ntp.org"))
+            {
+                Assert.True(Host.Tap("Yes"));
+                Host.Advance(1000);
+            }
+            Assert.True(Host.RunUntil(() => answered));
         }
 
         [Fact]
@@ -37,6 +60,12 @@ namespace TelnoBex.Droid.Tests
             Phone.Start();
             using (Phone.Reachable("www.vendor.example"))
             {
+                // No position: the alerts, and the loading view gone.
+                Host.Latitude = double.NaN;
+                Phone.TapHomeButton(4);
+                Assert.False(Phone.ScreenShows("Finding location"), Host.Screen());
+                while (Host.Tap("OK")) { }
+
                 Host.Latitude = 51.5;
                 Host.Longitude = -0.25;
                 Phone.TapHomeButton(4);
@@ -48,6 +77,14 @@ namespace TelnoBex.Droid.Tests
             Phone.Start(() => Host.DeniedPermissions.Add(Android.Manifest.Permission.AccessFineLocation));
             Phone.TapHomeButton(4);
             Assert.True(Phone.ScreenShows("[Dialog: Permissions Needed]"), Host.Screen());
+
+            // Android 12 has no NEARBY_WIFI_DEVICES and so never grants it; location is enough there.
+            Phone.Start(() => { Host.SdkInt = 32; Host.DeniedPermissions.Add(Android.Manifest.Permission.NearbyWifiDevices); });
+            using (Phone.Reachable("www.vendor.example"))
+            {
+                Phone.TapHomeButton(4);
+                Assert.True(Phone.ScreenShows("[Dialog: RalraDex Locator]"), Host.Screen());
+            }
         }
 
         [Fact]
