@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
@@ -95,6 +96,7 @@ namespace TelnoBex.Droid
 
 
         DesignListAdapter _adapter;
+        EventHandler<AdapterView.ItemLongClickEventArgs> _longClick;
         /// <summary>
         /// Static, so it is shared by every instance; it is cleared on creation, on stop and once a
         /// tap uses it.
@@ -202,9 +204,9 @@ namespace TelnoBex.Droid
             MainActivity._legacybar.DropDownSelectedItemPosition = 1;
             MainActivity._legacybar.Invalidate();
 
-            // Subscribed on each OnStart and never removed, so after several starts a long press
-            // shows one dialog per subscription.
-            ListView.ItemLongClick += delegate (object o, AdapterView.ItemLongClickEventArgs e)
+            // The handler of an earlier start is removed first, so a long press shows one dialog.
+            ListView.ItemLongClick -= _longClick;
+            ListView.ItemLongClick += _longClick = delegate (object o, AdapterView.ItemLongClickEventArgs e)
             {
                 int nPos = e.Position;
 
@@ -261,8 +263,8 @@ namespace TelnoBex.Droid
         }
 
         /// <summary>
-        /// Asks before copying; when the file exists it is deleted first, then replaced. The
-        /// download runs one second later, after the loading view is up.
+        /// Asks before copying; when the file exists it is replaced once the new copy is complete.
+        /// The download starts one second later, after the loading view is up, on a pool thread.
         /// </summary>
         public void DownloadDropboxPresentation(string sUrl, string sFilepath, bool bConfirmed = false)
         {
@@ -279,21 +281,26 @@ namespace TelnoBex.Droid
                         {
                              ProPresenter.App.ShowLoadingView("Downloading from Dropbox\nPlease wait...", this.View.Context);
                         });
-                        // PostDelayed runs on the UI thread, so DownloadFile blocks it while it
-                        // runs. Failures are swallowed, and the loading view is closed either way.
+                        // DownloadFile runs on a pool thread, into a side file that takes the old
+                        // one's place only once complete. Failures are swallowed, and the loading
+                        // view is closed either way.
                         this.View.PostDelayed(() =>
                         {
-                            try
+                            ThreadPool.QueueUserWorkItem((object state) =>
                             {
-                                System.IO.File.Delete(sFilepath);
-                                WebClient webClient = new WebClient();
-                                webClient.DownloadFile(sUrl, sFilepath);
-                                RebuildFileList();
-                            }
-                            catch
-                            {
-                            }
-                            ProPresenter.App.DisposeLoadingView();
+                                try
+                                {
+                                    WebClient webClient = new WebClient();
+                                    webClient.DownloadFile(sUrl, sFilepath + ".part");
+                                    System.IO.File.Delete(sFilepath);
+                                    System.IO.File.Move(sFilepath + ".part", sFilepath);
+                                    this.Activity.RunOnUiThread(RebuildFileList);
+                                }
+                                catch
+                                {
+                                }
+                                ProPresenter.App.DisposeLoadingView();
+                            });
                         }, 1000);
                     }
                     catch
@@ -326,16 +333,19 @@ namespace TelnoBex.Droid
                             });
                         this.View.PostDelayed(() =>
                       {
-                          try
+                          ThreadPool.QueueUserWorkItem((object state) =>
                           {
-                              WebClient webClient = new WebClient();
-                              webClient.DownloadFile(sUrl, sFilepath);
-                              RebuildFileList();
-                          }
-                          catch
-                          {
-                          }
-                          ProPresenter.App.DisposeLoadingView();
+                              try
+                              {
+                                  WebClient webClient = new WebClient();
+                                  webClient.DownloadFile(sUrl, sFilepath);
+                                  this.Activity.RunOnUiThread(RebuildFileList);
+                              }
+                              catch
+                              {
+                              }
+                              ProPresenter.App.DisposeLoadingView();
+                          });
                       }, 1000);
                     }
                     catch

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Android.Views;
 using Android.Widget;
 using AndroidStandIn;
@@ -49,9 +50,12 @@ namespace TelnoBex.Droid.Tests
             Assert.False(File.Exists(Phone.DocumentFile("Tour.mp4")));
             Assert.False(Phone.ScreenShows("Tour.mp4"), Host.Screen());
 
-            // A long press, confirmed.
+            // A long press after the app was left and reopened, confirmed: one dialog.
+            Host.Home();
+            Host.Reopen();
             ViewTree.LongClick(ViewTree.FindByText(Phone.Decor, "Intro.mp4"));
             Assert.True(Host.Tap("Yes"), Host.Screen());
+            Assert.False(Phone.ScreenShows("[Dialog: Delete"), Host.Screen());
             Assert.False(File.Exists(Phone.DocumentFile("Intro.mp4")));
             Assert.False(Phone.ScreenShows("Intro.mp4"), Host.Screen());
             Assert.True(Phone.ScreenShows("Brochure.pdf"));
@@ -71,9 +75,14 @@ namespace TelnoBex.Droid.Tests
                 server.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 server.Start();
                 string asked = null;
+                bool answered = false;
                 server.GetContextAsync().ContinueWith(t =>
                 {
                     asked = t.Result.Request.Url.PathAndQuery;
+                    // The main thread answers while the download runs.
+                    var ui = new ManualResetEventSlim();
+                    Host.Post(ui.Set);
+                    answered = ui.Wait(3000);
                     t.Result.Response.OutputStream.Write(pdf, 0, pdf.Length);
                     t.Result.Response.Close();
                 });
@@ -86,9 +95,21 @@ namespace TelnoBex.Droid.Tests
                 Assert.True(Host.Tap("Yes"));
                 Host.Advance(1000);
 
+                Assert.True(Host.RunUntil(() => Phone.ScreenShows("\"Plan.pdf\"")), Host.Screen());
                 Assert.Equal("/s/abc/Plan.pdf?dl=1", asked);
                 Assert.Equal(pdf, File.ReadAllBytes(Phone.DocumentFile("Plan.pdf")));
-                Assert.True(Phone.ScreenShows("\"Plan.pdf\""), Host.Screen());
+                Assert.True(answered);
+
+                // An overwrite whose download fails keeps the file.
+                server.Stop();
+                Assert.True(Host.Tap("Dropbox"));
+                Field(Host.Dialogs.Last().Window.DecorView).Text = "http://127.0.0.1:" + port + "/s/abc/Plan.pdf?dl=0";
+                Assert.True(Host.Tap("Download"));
+                Assert.True(Phone.ScreenShows("Overwrite existing file"), Host.Screen());
+                Assert.True(Host.Tap("Yes"));
+                Host.Advance(1000);
+                Assert.True(Host.RunUntil(() => !Phone.ScreenShows("Downloading from Dropbox")), Host.Screen());
+                Assert.Equal(pdf, File.ReadAllBytes(Phone.DocumentFile("Plan.pdf")));
             }
         }
     }
