@@ -100,9 +100,14 @@ namespace TelnoBex.Droid
 			{
 				await GetFullRemoteImage(obj, imageGrid, categoryList);
 			}
+			catch
+			{
+				// An async void method must not let an error out, or it ends the app.
+				ProPresenter.App.ShowAlertDialog(obj.Name, "Unable to get image at this time.", false);
+			}
 			finally
 			{
-				// Runs whether the fetch completes or throws, so the loading view is always
+				// Runs whether the fetch completes or fails, so the loading view is always
 				// removed.
 				ProPresenter.App.DisposeLoadingView();
 			}

@@ -95,7 +95,8 @@ namespace TelnoBex.Droid
                     string sDest = Path.Combine(Model.BaseDirectory, "Layer1.png");
                     // The paths must differ, because otherwise the destination would be deleted
                     // and then copied from itself. The backdrop was already decoded into dbm
-                    // above, so deleting the source after the copy does not affect what is shown.
+                    // above, so deleting a temporary source after the copy does not affect what
+                    // is shown. A picture from the favourites is the user's and is kept.
                     if (System.IO.File.Exists(sSource) && sSource != sDest)
                     {
                         ThreadPool.QueueUserWorkItem((object state) =>
@@ -108,7 +109,7 @@ namespace TelnoBex.Droid
                             MonoCross.Utilities.MXDevice.File.Copy(sSource, sDest);
                             if (!File.Exists(sDest)) { // copy exception
                                 Model.BasePhotograph.Image = sSaveSource;
-                            } else {
+                            } else if (!sSaveSource.Contains("Favorites")) {
                                 File.Delete(sSource);   // on success delete temp file
                             }
                         });
@@ -230,8 +231,7 @@ namespace TelnoBex.Droid
                 // give room to scroll. For example, 1200 + 768/2 = 1584.
                 ril.LayoutParameters = new FrameLayout.LayoutParams(width, height + (int)(fBaseHeight  / 2f));
                 /************************ set self to the main screen image **************************/
-                var wr = new WeakReference(new Android.Widget.ImageView(container.Context));
-                var imageView = wr.Target as Android.Widget.ImageView;
+                var imageView = new Android.Widget.ImageView(container.Context);
                 imageView.SetAdjustViewBounds(true);
                 imageView.SetScaleType(ImageView.ScaleType.FitXy);
                 imageView.SetBackgroundColor(Color.Transparent);
@@ -293,8 +293,7 @@ namespace TelnoBex.Droid
                                 /*************** Layer Images *********************/
                                 if (Model.Items[j].Width > 0 && Model.Items[j].Height > 0)
                                 {
-                                    var wr_limg = new WeakReference(new LayerImageView(container.Context, this));
-                                    var imageView_l = wr_limg.Target as LayerImageView;
+                                    var imageView_l = new LayerImageView(container.Context, this);
                                     imageView_l.SetAdjustViewBounds(true);
                                     imageView_l.SetScaleType(ImageView.ScaleType.FitXy);
                                     imageView_l.SetBackgroundColor(Color.Transparent);
@@ -465,6 +464,8 @@ namespace TelnoBex.Droid
                         }
                         catch { 
                         }
+                        // Also after a continue or an error, so the next item never reuses b.
+                        finally { if (b != null) { b.Recycle(); b.Dispose(); b = null; } }
                     }
                 }
                 /************************************************************/
@@ -562,6 +563,7 @@ namespace TelnoBex.Droid
                             }
                         }
                         catch { }
+                        finally { if (b != null) { b.Recycle(); b.Dispose(); b = null; } }
                     }
                 }
                 /***************** galleries ********************/

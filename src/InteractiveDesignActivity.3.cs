@@ -207,7 +207,9 @@ namespace TelnoBex.Droid
                         {
                             int nNew = ((LayerRelativeView)lrv).IndexOfChild(img);
                             int nIndex = ((LayerRelativeView)lrv).IndexOfChild(control);
-                            // When the matched item is the last child, control is not moved.
+                            // Detaching a control that sits below the item shifts the item down
+                            // one, so control then goes in right after it at the item's old index.
+                            if (nIndex < nNew) nNew--;
                             if (nNew < ((LayerRelativeView)lrv).ChildCount - 1)
                             {
                                 lrv.DetachView(nIndex);
@@ -343,9 +345,9 @@ namespace TelnoBex.Droid
                             // separator, "a/Shrubs/rose.png" becomes "a/Shrubs" and then
                             // "/Shrubs", keeping the leading separator, while "Shrubs/rose.png"
                             // becomes "Shrubs" without one. sSubCat must match that exact form. A
-                            // name with no separator makes Remove throw, and the catch then ends
-                            // the pass for all remaining items.
-                            sPic = sPic.Remove(sPic.LastIndexOf(Path.DirectorySeparatorChar));
+                            // name with no separator is kept whole and matches no subcategory.
+                            if (sPic.LastIndexOf(Path.DirectorySeparatorChar) != -1)
+                                sPic = sPic.Remove(sPic.LastIndexOf(Path.DirectorySeparatorChar));
                             if (sPic.LastIndexOf(Path.DirectorySeparatorChar) != -1)
                                 sPic = sPic.Substring(sPic.LastIndexOf(Path.DirectorySeparatorChar));
                             if (sSubCat == sPic)

@@ -90,7 +90,11 @@ namespace TelnoBex.Droid
 
             var section = new Section
             {
+                elementLock,
+                elementObjectsToFront,
+                elementSmartOrdering,
                 btnTips,
+                btnZones,
                 btnClose
             };
             var root = new RootElement("Settings") { section };
@@ -551,8 +555,7 @@ namespace TelnoBex.Droid
                     bIsDirty = true;
                     bDidSave = false;
 
-                    WeakReference wef = new WeakReference(new LayerImageView(View.Context, this));
-                    LayerImageView lv = wef.Target as LayerImageView;
+                    LayerImageView lv = new LayerImageView(View.Context, this);
 
                     lv.SetAdjustViewBounds(true);
                     lv.SetScaleType(ImageView.ScaleType.FitXy);

@@ -210,14 +210,14 @@ namespace TelnoBex.Droid
                     if (wlp.X < superPosition.Left)
                     {
                         wlp.X = superPosition.Left;
-                        arrowRL.LeftMargin = senderPosition.Left;
-                        arrowRL.RightMargin = wlp.Width - senderPosition.Right;
+                        arrowRL.LeftMargin = senderPosition.Left - superPosition.Left;
+                        arrowRL.RightMargin = wlp.Width - senderPosition.Right + superPosition.Left;
                     }
                     else if (wlp.X + wlp.Width > superPosition.Width() + superPosition.Left)
                     {
                         wlp.X = superPosition.Width() + superPosition.Left - wlp.Width;
                         arrowRL.LeftMargin = senderPosition.Left - wlp.X;
-                        arrowRL.RightMargin = senderPosition.Right - wlp.X - wlp.Width;
+                        arrowRL.RightMargin = wlp.X + wlp.Width - senderPosition.Right;
                     }
                     contentRL.AddRule(LayoutRules.Above, arrowImage.Id);
                     break;
@@ -283,15 +283,15 @@ namespace TelnoBex.Droid
                     if (wlp.X < superPosition.Left)
                     {
                         wlp.X = superPosition.Left;
-                        arrowRL.LeftMargin = (senderPosition.Left < 0 ? 0 : senderPosition.Left);
-                        arrowRL.RightMargin = wlp.Width - (senderPosition.Right < 0 ? 0 : senderPosition.Right);
+                        arrowRL.LeftMargin = (senderPosition.Left < superPosition.Left ? 0 : senderPosition.Left - superPosition.Left);
+                        arrowRL.RightMargin = wlp.Width - (senderPosition.Right < superPosition.Left ? 0 : senderPosition.Right - superPosition.Left);
 
                     }
                     else if (wlp.X + wlp.Width > superPosition.Width() + superPosition.Left)
                     {
                         wlp.X = superPosition.Width() + superPosition.Left - wlp.Width;
                         arrowRL.LeftMargin = senderPosition.Left - wlp.X;
-                        arrowRL.RightMargin = senderPosition.Right - wlp.X - wlp.Width;
+                        arrowRL.RightMargin = wlp.X + wlp.Width - senderPosition.Right;
                     }
                     contentRL.AddRule(LayoutRules.Below, arrowImage.Id);
                     break;

@@ -15,11 +15,15 @@ namespace TelnoBex.Droid.Tests
         [Fact]
         public void ASavedDesignIsListedAndOpensWithItsObjects()
         {
-            GalleryLibraryTests.NewDesign();
+            var ed = GalleryLibraryTests.NewDesign();
             Assert.True(Host.Tap("Gallery"));
             Assert.True(Host.Tap("Trees"));
             Assert.True(Host.Tap("Red Maple"));
+            Assert.True(Host.Tap("Shrubs"));
+            Assert.True(Host.Tap("Hydrangea"));
             Host.Back();
+            // A placed object whose picture is lost opens without a layer, not with the one before it.
+            File.Delete(Path.Combine(ed.Model.BaseDirectory, "Shrubs", "hydrangea.png"));
             Assert.True(Host.Tap("Save"));
             Field(Host.Dialogs.Last().Window.DecorView).Text = "Yard";
             Assert.True(Host.Tap("Save As"));

@@ -124,6 +124,13 @@ namespace TelnoBex.Droid.Tests
             Assert.False((bool)Setting("LockBackground"));
 
             Assert.True(Host.Tap("Settings"));
+            Assert.True(Host.Tap("Use Smart Ordering of Objects"));
+            Assert.False((bool)Setting("SmartOrdering"));
+            Assert.True(Host.Tap("Set Climate Zones"));
+            Assert.True(Host.Tap("Zone 3"));
+            Assert.False((bool)Setting("Zone3"));
+            Host.Back();
+            Assert.True(Host.Tap("Settings"));
             Assert.True(Host.Tap("Tip Message Settings"));
             Assert.True(Host.Tap("Show 'Use As Pattern' Tip"));
             Assert.False((bool)Setting("TipUseAsPattern"));
