@@ -700,7 +700,7 @@ namespace TelnoBex.Droid
                             // calc our handle rects
 
                             RectF touchRect = new RectF(touchX, touchY, touchX + 2, touchY + 2);
-                            RectF handleRect = new RectF(Left, Top, nHandleSize, nHandleSize);
+                            RectF handleRect = new RectF(Left, Top, Left + nHandleSize, Top + nHandleSize);
                             if (touchRect.Intersect(handleRect))
                                 bULHit = true;
                             else

@@ -338,6 +338,7 @@ namespace TelnoBex.Droid
                         section.Add(objHorzFlip);
                         section.Add(objUsePattern);
                         section.Add(objDelete);
+                        section.Add(objInfo);
                         section.Add(objRotation);
                         
                         RootElement rootElement = new RootElement("");

@@ -93,10 +93,9 @@ namespace TelnoBex.Droid
 										p.ImageDirectory = szDir;
 										p.ImageFileName = szFileName;
 										((LayerRelativeView)childView).AddGalleryObject(e.GetX(), e.GetY(), p);
-										// Returning false here makes the Ended event report an
-										// unsuccessful drop, even though the object has been
-										// added.
-										return false;
+										// Returning true makes the Ended event report the
+										// drop as handled.
+										return true;
 									}
 								}
 								return true;

@@ -78,6 +78,7 @@ namespace TelnoBex.Droid
                                     if (!System.IO.File.Exists(sfile))
                                         sfile = string.Empty;
                                 }
+                                cursor?.Close();
                                 if (string.IsNullOrEmpty(sfile))
                                 {
                                     // Second attempt for document-style URIs. The first column of
@@ -112,6 +113,7 @@ namespace TelnoBex.Droid
                                             }
                                         }
                                     }
+                                    cur?.Close();
                                 }
                                 // The decode target is 90% of the display, for example 1080x2400
                                 // gives 972x2160. If either result is below 1, both sides fall
@@ -175,6 +177,7 @@ namespace TelnoBex.Droid
                                                 if (ord == 270)
                                                     sOrient = "8";
                                             }
+                                            orientcursor?.Close();
                                         }
 
                                     }
@@ -448,10 +451,7 @@ namespace TelnoBex.Droid
                         // including a cancelled one.
                         App.bUseCamera = true;
 
-                        ThreadPool.QueueUserWorkItem(state =>
-                        {
-                            this.StartActivityForResult(intent, TAKE_PICTURE);
-                        });
+                        this.StartActivityForResult(intent, TAKE_PICTURE);
                     }
                     else
                     {
@@ -727,7 +727,8 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                         // Title*.png and append that count. For example, with
                                         // "Yard.png" and "Yard1.png" present the count is 2,
                                         // giving "Yard2.png". Files whose names only start with
-                                        // the title also match and raise the count.
+                                        // the title also match and raise the count; a name that
+                                        // is still taken counts on until one is free.
                                         if (System.IO.File.Exists(bmpfile.AbsolutePath))
                                         {
 
@@ -737,6 +738,8 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                                 i++;
                                             }
                                             bmpfile = new Java.IO.File(pdfout, Model.Title + string.Format("{0}", i) + ".png");
+                                            while (bmpfile.Exists())
+                                                bmpfile = new Java.IO.File(pdfout, Model.Title + string.Format("{0}", ++i) + ".png");
 
                                         }
                                         System.IO.FileStream stream = new System.IO.FileStream(bmpfile.AbsolutePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);

@@ -73,8 +73,7 @@ namespace TelnoBex.Droid
 						// item.
 						bIsDirty = true;
 						bDidSave = false;
-						WeakReference imvWeak = new WeakReference(new LayerImageView(View.Context, this));
-						LayerImageView imv = imvWeak.Target as LayerImageView;
+						LayerImageView imv = new LayerImageView(View.Context, this);
 						imv.SetAdjustViewBounds(true);
 						imv.SetScaleType(ImageView.ScaleType.FitXy);
 						imv.SetBackgroundColor(Color.Transparent);
@@ -514,7 +513,6 @@ namespace TelnoBex.Droid
 			catch 
 			{
 				App.bUseCamera = false;
-				base.OnDestroy();
 			}
 
 			App.bUseCamera = false;
@@ -677,7 +675,6 @@ namespace TelnoBex.Droid
 			}
 			catch 
 			{
-				base.OnDestroyView();
 			}
 
             // The camera flag is always reset before base.OnDestroyView.

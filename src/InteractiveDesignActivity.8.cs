@@ -226,9 +226,9 @@ namespace TelnoBex.Droid
                                 dialog.Dismiss();
                                 this.View.Invalidate();
 
-                                // The save runs off the UI thread so that the loading view can
-                                // appear. It must not touch views directly.
-                                ThreadPool.QueueUserWorkItem(state =>
+                                // The save reads the views, so it is posted to the UI thread. It
+                                // runs after the dismissal, which shows the loading view.
+                                this.View.Post(() =>
                                 {
                                     bDidSave = true;
                                     SaveDesign("");
@@ -417,12 +417,12 @@ namespace TelnoBex.Droid
                             this.View.Invalidate();
                             this.View.Post(() =>
                             {
-                                // The action bar title is updated on the UI thread, while the save
-                                // runs in the background.
+                                // The action bar title is updated on the UI thread, as is the save
+                                // posted after it, which reads the views.
                                 MainActivity._legacybar.Title = newTitle;
                             });
 
-                           ThreadPool.QueueUserWorkItem(state =>
+                           this.View.Post(() =>
                            {
                                bDidSave = true;
                                SaveDesign(newTitle);
@@ -672,6 +672,7 @@ namespace TelnoBex.Droid
 
                 ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(outputPathAndFile)); // create zip stream           
                 if (zipStream == null) return;
+                using var zipFile = zipStream; // closed on a failure too
 
                 // With a null or empty password, the entries are written without a password.
                 if (!string.IsNullOrEmpty(password)) zipStream.Password = password; // this was done for 'encryption'
@@ -700,6 +701,7 @@ namespace TelnoBex.Droid
                         if (File.Exists(filePath))
                         {
                             fs = File.OpenRead(filePath);
+                            using var readFile = fs; // closed on a failure too
 
                             if (fs != null)
                             {
@@ -730,10 +732,10 @@ namespace TelnoBex.Droid
 
             catch
             {
-                // Any failure while listing or writing ends the archive without rethrowing. The
-                // only visible effect is that the loading view closes, and Save still returns
-                // true.
+                // Any failure while listing or writing closes the loading view and is passed on,
+                // so Save returns false.
                 ProPresenter.App.DisposeLoadingView();
+                throw;
             }
 
         }
@@ -774,9 +776,14 @@ namespace TelnoBex.Droid
         {
             try
             {
-                // When Save fails, no thumbnail, flag reset or navigation happens, and the loading
-                // view stays up.
-                if (Save(false, false, sFileName) == false) return;
+                // When Save fails, no thumbnail or navigation happens; the design counts as
+                // unsaved again and the loading view closes.
+                if (Save(false, false, sFileName) == false)
+                {
+                    bDidSave = false;
+                    ProPresenter.App.DisposeLoadingView();
+                    return;
+                }
 
                 int nHeight = Resources.DisplayMetrics.HeightPixels;
                 // The thumbnail height depends on screen height. For example, 1280 px gives 200,
@@ -804,8 +811,8 @@ namespace TelnoBex.Droid
                     this.View.Context.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionMediaScannerScanFile, contentUri));
                 }
 
-                // SaveDesign runs on a thread-pool thread, so each navigation is posted to the
-                // view. Dropdown position 2 is used for back, 0 for home and 1 for show.
+                // Each navigation is posted to the view, so it runs after the save. Dropdown
+                // position 2 is used for back, 0 for home and 1 for show.
                 if (bBackKeyPressed)
                 {
                     bBackKeyPressed = false;
@@ -870,6 +877,7 @@ namespace TelnoBex.Droid
             }
             catch
             {
+                ProPresenter.App.DisposeLoadingView();
             }
         }
 
@@ -1081,8 +1089,7 @@ namespace TelnoBex.Droid
 
                         //Use Password for "encryption" of the packaged design
                         string sPassword = "_Companion_#V18.0#";
-                        // ZipFiles handles its own exceptions, so a packaging failure does not
-                        // make Save return false.
+                        // A packaging failure makes Save return false.
                         ZipFiles(newdir, targetPath, sPassword, false);
 
                 
@@ -1091,6 +1098,7 @@ namespace TelnoBex.Droid
                     catch
                     {
                         ProPresenter.App.DisposeLoadingView();
+                        return false;
                     }
 
 

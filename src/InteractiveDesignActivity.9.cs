@@ -66,7 +66,7 @@ namespace TelnoBex.Droid
                     var secSelect = new Section { Caption = "Select Object" };
                     for (var i = 0; i < iViewList.Count; i++)
                     {
-                        var iImg = new ImageElement(iViewList[i], 0, 0, null);
+                        var iImg = new ImageElement(iViewList[i], 0, 0, i);
                         iImg.Tapped += delegate { selectedView = iViewList[(int)iImg.Tag]; };
                         secSelect.Add(iImg);
                     }
@@ -178,8 +178,14 @@ namespace TelnoBex.Droid
                                             // so the quality value of 100 has no effect. If no
                                             // file results, a byte copy of the source is the
                                             // fallback.
-                                            bmp1.Compress(Bitmap.CompressFormat.Png, 100, fs);
-                                            fs.Close();
+                                            try
+                                            {
+                                                bmp1.Compress(Bitmap.CompressFormat.Png, 100, fs);
+                                            }
+                                            finally
+                                            {
+                                                fs.Close();
+                                            }
                                             fs.Dispose();
                                             fs = null;
                                         }
@@ -215,8 +221,7 @@ namespace TelnoBex.Droid
                                 {
                                     _ida.bIsDirty = true;
                                     InteractiveDesignActivity.bDidSave = false;
-                                    var weakV = new WeakReference(new LayerImageView(_ida.View.Context, _ida));
-                                    var iView = weakV.Target as LayerImageView;
+                                    var iView = new LayerImageView(_ida.View.Context, _ida);
                                     iView.SetAdjustViewBounds(true);
                                     iView.SetScaleType(ImageView.ScaleType.FitXy);
                                     iView.SetBackgroundColor(Color.Transparent);
@@ -387,8 +392,7 @@ namespace TelnoBex.Droid
                                 {
                                     _ida.bIsDirty = true;
                                     InteractiveDesignActivity.bDidSave = false;
-                                    var weakV = new WeakReference(new LayerImageView(_ida.View.Context, _ida));
-                                    var iView = weakV.Target as LayerImageView;
+                                    var iView = new LayerImageView(_ida.View.Context, _ida);
 
                                     iView.SetAdjustViewBounds(true);
                                     iView.SetScaleType(ImageView.ScaleType.FitXy);
@@ -588,7 +592,6 @@ namespace TelnoBex.Droid
                 }
                 catch
                 {
-                    base.OnDetachedFromWindow();
                 }
                 // call parent after
                 base.OnDetachedFromWindow();

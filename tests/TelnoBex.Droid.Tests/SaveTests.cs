@@ -96,8 +96,17 @@ namespace TelnoBex.Droid.Tests
             Assert.True(Host.Tap("Cancel"));
             Assert.Equal(written, File.GetLastWriteTimeUtc(Phone.DocumentFile("Garden.plcd")));
 
-            // Leaving with a change asks; Yes saves it, then the design list shows.
+            // Leaving with a change asks; a save that fails (the documents folder, then the design's folder gone) closes the
+            // loading view and stays in the editor, unsaved; Yes then saves it, and the design list shows.
             PlaceTree("Blue Spruce");
+            foreach (string dir in new[] { App.documentDir, MainActivity.designView.Model.BaseDirectory })
+            {
+                Directory.Move(dir, dir + "~");
+                Host.Back();
+                Assert.True(Host.Tap("Yes"), Host.Screen());
+                Directory.Move(dir + "~", dir);
+                Assert.True(Host.Dialogs.Count == 0 && MainActivity.designView != null, Host.Screen());
+            }
             Host.Back();
             Assert.Contains("[Dialog: Save Changes To: Garden?]", Host.Screen());
             Assert.True(Host.Tap("Yes"));
