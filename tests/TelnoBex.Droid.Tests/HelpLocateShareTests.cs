@@ -33,9 +33,10 @@ namespace TelnoBex.Droid.Tests
             Assert.True(Host.Tap("Climate Zone Maps"));
             Assert.True(Phone.ScreenShows("Press OK To Download The Current Help Documents"), Host.Screen());
 
-            // Yes: the FTP download runs beside the main thread, which answers while the server is slow.
-            Host.Hosts["images.vendor.example"] = "127.0.0.1";
-            var ftp = new TcpListener(IPAddress.Loopback, 21);
+            // Yes: the FTP download runs beside the main thread, which answers while the server is slow
+            // (on 127.0.0.2, beside stubs/servers/start's server on 127.0.0.1).
+            Host.Hosts["images.vendor.example"] = "127.0.0.2";
+            var ftp = new TcpListener(IPAddress.Parse("127.0.0.2"), 21);
             ftp.Start();
             bool answered = false;
             ftp.AcceptSocketAsync().ContinueWith(t =>
