@@ -997,7 +997,7 @@ namespace TelnoBex.Droid
 			//*** migrate from old img2plc or ralradex plc folder
 			var migrate = new ButtonElement("Migrate Design Files", (o, e) =>
 			{
-				var saltString = "Migrate CyroLix Design Files";
+				var titleString = "Migrate CyroLix Design Files";
 				var messageString = "Please select the 'CyroLix' folder,\nand select 'Use This Folder' to migrate old design files to the new location.\n\nContinue?";
 				var builderMigrate = new Android.App.AlertDialog.Builder(App._lastcontext);
 				if (builderMigrate != null)
@@ -1018,7 +1018,7 @@ namespace TelnoBex.Droid
 					{
 						//nevermind
 					});
-					builderMigrate.SetTitle(saltString);
+					builderMigrate.SetTitle(titleString);
 					builderMigrate.SetMessage(messageString);
 					builderMigrate.Create().Show();
 				}
@@ -1027,7 +1027,7 @@ namespace TelnoBex.Droid
 			//*** add for files in Favorites that are from some other directory
 			var finder = new ButtonElement("Find Design Files", (o, e) =>
 			{
-				var saltString = "Find CyroLix Design Files";
+				var titleString = "Find CyroLix Design Files";
 				var messageString = "This feature selects folders to add Home design files from other folders on\nyour device to where the Home app can find them." + 
 									"\nTo begin, browse for a folder containing Home design files,\nand select 'Use This Folder' to add design files to the app's location." +
 									"\n\nContinue?";
@@ -1050,7 +1050,7 @@ namespace TelnoBex.Droid
 					{
 						//nevermind
 					});
-					builderMigrate.SetTitle(saltString);
+					builderMigrate.SetTitle(titleString);
 					builderMigrate.SetMessage(messageString);
 					builderMigrate.Create().Show();
 				}
@@ -1357,13 +1357,13 @@ namespace TelnoBex.Droid
 									if (MainActivity.GetFreeSpace(App.documentDir) < 1750000)
 									{
 										var sFreeSpace = MainActivity.GetFreeSpaceString(App.documentDir);
-										var salt = "Low on device storage space, may not be able to open or save designs";
+										var title = "Low on device storage space, may not be able to open or save designs";
 										var message = "This device has only ";
 										message += sFreeSpace;
 										message += " free for saving designs.\n";
 										message += "Please consider freeing space by deleting old projects or other unused data from your device.";
 
-										App.ShowAlertDialog(salt, message, false);
+										App.ShowAlertDialog(title, message, false);
 									}
 								}
 							}
@@ -1423,7 +1423,7 @@ namespace TelnoBex.Droid
 									{
 										if (App.Settings.TipMigrate)
 										{
-											var saltString = "PRO Lanscape Home";
+											var titleString = "PRO Lanscape Home";
 											var messageString = "This version of CyroLix and your version of Android" +
 																"\nuse new folders to store Favorites and Design files.";
 											messageString += Environment.NewLine;
@@ -1461,7 +1461,7 @@ namespace TelnoBex.Droid
 											{
 												//nevermind
 											});
-											builderMigrate.SetTitle(saltString);
+											builderMigrate.SetTitle(titleString);
 											builderMigrate.SetMessage(messageString);
 											builderMigrate.SetCancelable(true);
 											builderMigrate.Create().Show();
@@ -1975,9 +1975,9 @@ namespace TelnoBex.Droid
 				{
 					MainActivity.ShowHelpFile(nHelpChoice);
 				});
-				var salt = "Press OK To Download The Current Help Documents";
+				var title = "Press OK To Download The Current Help Documents";
 				var message = "Depending on your wireless speed\ndownloading the new help document\nmay take several minutes.";
-				builder.SetTitle(salt);
+				builder.SetTitle(title);
 				builder.SetMessage(message);
 				builder.SetCancelable(true);
 				builder.Create().Show();
@@ -2225,7 +2225,7 @@ namespace TelnoBex.Droid
 					dialog.Dismiss();
 
 				//open plc enumerate plcr from inscribed folders...
-				var salt = string.Empty;
+				var title = string.Empty;
 				var userDevice = new Section("Select Project Image To Share");
 
 				//walk the folders
