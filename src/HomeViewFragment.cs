@@ -891,7 +891,7 @@ namespace TelnoBex.Droid
 
 			var update = new Section();
 
-			var upload = new ButtonElement("Register For Support", (o, e) =>
+			var register = new ButtonElement("Register For Support", (o, e) =>
 			{
 				if (string.IsNullOrEmpty(App.Settings.Name))
 				{
@@ -1056,7 +1056,7 @@ namespace TelnoBex.Droid
 				}
 			});
 
-			update.Add(upload);
+			update.Add(register);
 			update.Add(support);
 
 #pragma warning disable CS0618 // Type or member is obsolete
@@ -1085,9 +1085,9 @@ namespace TelnoBex.Droid
 #pragma warning restore CS0618 // Type or member is obsolete
 
 			var exit = new Section("");
-			StringElement pickGlossyExit = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
+			StringElement exitElement = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
 
-			pickGlossyExit.Click += (sender, e) =>
+			exitElement.Click += (sender, e) =>
 			{
 				try
 				{
@@ -1102,7 +1102,7 @@ namespace TelnoBex.Droid
 				}
 			};
 
-			exit.Add(pickGlossyExit);
+			exit.Add(exitElement);
 
 			var root = new RootElement("Registration")
 			{
@@ -2226,7 +2226,7 @@ namespace TelnoBex.Droid
 
 				//open plc enumerate plcr from inscribed folders...
 				var title = string.Empty;
-				var userDevice = new Section("Select Project Image To Share");
+				var projectImages = new Section("Select Project Image To Share");
 
 				//walk the folders
 				var account = new Section();
@@ -2404,24 +2404,24 @@ namespace TelnoBex.Droid
 							};
 
 
-							userDevice.Add(element);
+							projectImages.Add(element);
 						}
 					}
 				}
-				if (userDevice.Count < 1)
+				if (projectImages.Count < 1)
 				{
 					//add blank entry
-					StringElement pickGlossy = new StringElement("No projects created to share.", Resource.Layout.blank)
+					StringElement noProjectsElement = new StringElement("No projects created to share.", Resource.Layout.blank)
 					{
 						Value = "Create a new project by tapping the red wellies."
 					};
-					userDevice.Add(pickGlossy);
+					projectImages.Add(noProjectsElement);
 				}
 
 				var exit = new Section("");
-				StringElement pickGlossyExit = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
+				StringElement exitElement = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
 
-				pickGlossyExit.Click += (sender, e) =>
+				exitElement.Click += (sender, e) =>
 				{
 					try
 					{
@@ -2436,11 +2436,11 @@ namespace TelnoBex.Droid
 					}
 				};
 
-				exit.Add(pickGlossyExit);
+				exit.Add(exitElement);
 
 				var root = new RootElement("")
 				{
-					userDevice,
+					projectImages,
 					exit
 				};
 
