@@ -1190,8 +1190,7 @@ namespace TelnoBex.Droid
 						{
 							sdCardPath = App._lastcontext.GetExternalFilesDir(string.Empty).Path;
 
-							var checkPath = sdCardPath;
-							if (!Directory.Exists(checkPath)) Directory.CreateDirectory(checkPath);
+							if (!Directory.Exists(sdCardPath)) Directory.CreateDirectory(sdCardPath);
 
 							App.documentDir = sdCardPath;
 						}
@@ -1201,8 +1200,7 @@ namespace TelnoBex.Droid
 						//REFRESH THUMBFILES
 						if (!string.IsNullOrEmpty(App.documentDir))
 						{
-							var thumbsPath = App.documentDir;
-							var filePath = System.IO.Path.Combine(thumbsPath, App.thumbFolder);
+							var filePath = System.IO.Path.Combine(App.documentDir, App.thumbFolder);
 							if (!Directory.Exists(filePath)) Directory.CreateDirectory(filePath);
 
 							//Favorites
@@ -2235,9 +2233,7 @@ namespace TelnoBex.Droid
 				{
 					if (sdf.ToLower().EndsWith(".plcd"))
 					{
-						var jpgFile = sdf;
-
-						var jpgName = jpgFile.Remove(jpgFile.LastIndexOf('.'));
+						var jpgName = sdf.Remove(sdf.LastIndexOf('.'));
 						jpgName = jpgName + ".jpg";
 
 						var dName = System.IO.Path.GetFileName(jpgName);
