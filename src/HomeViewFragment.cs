@@ -336,7 +336,7 @@ namespace TelnoBex.Droid
 					{
 						if ((App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted) ||
 							(App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted) ||
-							((int)Build.VERSION.SdkInt >= 33 && (int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.NearbyWifiDevices) != 0))
+							((int)Build.VERSION.SdkInt >= 33 && App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.NearbyWifiDevices) != Android.Content.PM.Permission.Granted))
 						{
 							//no permissions or not all
 							Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this.View.Context);
@@ -547,7 +547,7 @@ namespace TelnoBex.Droid
 					{
 						if ((App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.ReadExternalStorage) != Permission.Granted) ||
 							(App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted) ||
-							(int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != 0)
+							App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != Permission.Granted)
 						{
 							((Activity)App._lastcontext).RunOnUiThread(async () =>
 							{
@@ -557,7 +557,7 @@ namespace TelnoBex.Droid
 						}
 					}
 
-					if ((int)Build.VERSION.SdkInt >= 33 && (int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != 0)
+					if ((int)Build.VERSION.SdkInt >= 33 && App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != Permission.Granted)
 					{
 						((Activity)App._lastcontext).RunOnUiThread(async () =>
 						{
