@@ -1915,8 +1915,7 @@ namespace TelnoBex.Droid
 							var sPath = "Help/" + App.helpFile;
 							var dtRemote = CheckHelpFileDateFTP(sPath);
 
-							var aMidNight = (long)600000000;
-							var dlEarly = new DateTime(dtLocal.Ticks + aMidNight * 360);
+							var dlEarly = new DateTime(dtLocal.Ticks + TimeSpan.TicksPerMinute * 360);
 
 							if (dtRemote > dlEarly)
 							{
