@@ -110,7 +110,7 @@ namespace TelnoBex.Droid
             if (this.arrow != Arrow.Better)
             {
                 rect = positions[(int)this.arrow];
-                this._arrow = (Arrow)Enum.ToObject(typeof(Arrow), (int)this.arrow);
+                this._arrow = this.arrow;
             }
             else
             {

@@ -116,7 +116,7 @@ namespace TelnoBex.Droid
             SetHasOptionsMenu(true); //Tell the OnCreateOptionsMenu() method that we want to populate the menu.
 
             if (this.ListAdapter == null)
-                this.ListAdapter = _adapter = new DesignListAdapter(this.Activity, 0, this.Model as PresentationList);
+                this.ListAdapter = _adapter = new DesignListAdapter(this.Activity, 0, this.Model);
         }
 
         public override void OnListItemClick(ListView l, View v, int position, long id)
