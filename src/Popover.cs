@@ -179,9 +179,8 @@ namespace TelnoBex.Droid
             // any earlier show.
             contentView.RemoveView(arrowImage);
             contentView.RemoveView(content);
-            // -1 is MatchParent and -2 WrapContent.
-            RelativeLayout.LayoutParams contentRL = new RelativeLayout.LayoutParams(-1, -1);
-            RelativeLayout.LayoutParams arrowRL = new RelativeLayout.LayoutParams(-2, -2);
+            RelativeLayout.LayoutParams contentRL = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
+            RelativeLayout.LayoutParams arrowRL = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             WindowManagerLayoutParams wlp =  Window.Attributes;
             wlp.Width = PopoverSize.Width();
             wlp.Height = PopoverSize.Height();
