@@ -60,7 +60,7 @@ namespace TelnoBex.Droid
                         TextView p = v.FindViewById(Resource.Id.header) as TextView;
                         TextView tvPath = v.FindViewById(Resource.Id.path) as TextView;
 
-                        ImageView imgDelete = v.FindViewById(Resource.Id.ImageView_Type) as ImageView;
+                        ImageView imgType = v.FindViewById(Resource.Id.ImageView_Type) as ImageView;
 
                         p.SetTypeface(null, TypefaceStyle.Bold);
 
@@ -72,9 +72,9 @@ namespace TelnoBex.Droid
                         // Icon is picked by a ".pdf" substring match; everything else gets the
                         // movie icon.
                         if (s.Contains(".pdf"))
-                            imgDelete.SetImageResource(Resource.Drawable.pdf0320);
+                            imgType.SetImageResource(Resource.Drawable.pdf0320);
                         else
-                            imgDelete.SetImageResource(Resource.Drawable.movie0320);
+                            imgType.SetImageResource(Resource.Drawable.movie0320);
 
                     }
                     return v;
