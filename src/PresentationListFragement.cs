@@ -313,9 +313,8 @@ namespace TelnoBex.Droid
                 {
 
                 });
-                var sTitle = sPres;
                 var sMessage = "Overwrite existing file in TelnoBex documents?";
-                builder1.SetTitle(sTitle);
+                builder1.SetTitle(sPres);
                 builder1.SetMessage(sMessage);
                 builder1.SetCancelable(true);
                 builder1.Create().Show();
@@ -357,9 +356,8 @@ namespace TelnoBex.Droid
                 {
 
                 });
-                var sTitle = sPres;
                 var sMessage = "Copy file to TelnoBex documents?";
-                builder1.SetTitle(sTitle);
+                builder1.SetTitle(sPres);
                 builder1.SetMessage(sMessage);
                 builder1.SetCancelable(true);
                 builder1.Create().Show();
