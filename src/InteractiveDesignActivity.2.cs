@@ -271,7 +271,7 @@ namespace TelnoBex.Droid
                 /*************************************************************************************/
                 #region Layer Objects
                 /******************* layer objects + gallery grouping *********************/
-                List<Product> _firstply = new List<Product>();
+                List<Product> galleryProducts = new List<Product>();
                 Bitmap b = null;
 
                 if (Model.Items != null)
@@ -418,11 +418,11 @@ namespace TelnoBex.Droid
                                     // Gallery products are kept unique by the pair of common name
                                     // and category.
                                     bool bIsInList = false;
-                                    for (int k = 0; k < _firstply.Count(); k++)
+                                    for (int k = 0; k < galleryProducts.Count(); k++)
                                     {
-                                        if (_firstply[k].Name == Model.Items[j].Common)
+                                        if (galleryProducts[k].Name == Model.Items[j].Common)
                                         {
-                                            if (_firstply[k].Category == subcat)
+                                            if (galleryProducts[k].Category == subcat)
                                             {
                                                 bIsInList = true;
                                                 break;
@@ -450,7 +450,7 @@ namespace TelnoBex.Droid
                                     // nonzero height gives false.
                                     if (Model.Items[j].Width == 0 && Model.Items[j].Height == 0) p.IsFavorite = true;
                                     else p.IsFavorite = false;
-                                    _firstply.Add(p);
+                                    galleryProducts.Add(p);
 
                                 }
                                 b.Recycle();
@@ -521,11 +521,11 @@ namespace TelnoBex.Droid
                                     if (ProPresenter.App.ModelFavorites.Items[k].Width > 0 && ProPresenter.App.ModelFavorites.Items[k].Height > 0) continue;
 
                                     bool bIsInList = false;
-                                    for (int k2 = 0; k2 < _firstply.Count(); k2++)
+                                    for (int k2 = 0; k2 < galleryProducts.Count(); k2++)
                                     {
-                                        if (_firstply[k2].Name == ProPresenter.App.ModelFavorites.Items[k].Common)
+                                        if (galleryProducts[k2].Name == ProPresenter.App.ModelFavorites.Items[k].Common)
                                         {
-                                            if (_firstply[k2].Category == subcat)
+                                            if (galleryProducts[k2].Category == subcat)
                                             {
                                                 bIsInList = true;
                                                 break;
@@ -552,7 +552,7 @@ namespace TelnoBex.Droid
                                     p.IsVisible = true;
                                     if (ProPresenter.App.ModelFavorites.Items[k].Width == 0 && ProPresenter.App.ModelFavorites.Items[k].Height == 0) p.IsFavorite = true;
                                     else p.IsFavorite = false;
-                                    _firstply.Add(p);
+                                    galleryProducts.Add(p);
                                     b.Recycle();
                                     b.Dispose();
                                     b = null;
@@ -570,7 +570,7 @@ namespace TelnoBex.Droid
                 if (this.popover == null) popover = new PopoverExpandableListView(container.Context, this);
                 if (this.popover != null)
                 {
-                    this.popover.GetData(_firstply, (int)fGalleryBitmapSize);
+                    this.popover.GetData(galleryProducts, (int)fGalleryBitmapSize);
                     nViewHeight = height;
                     float fYOffset = MainActivity._legacybar.Height;
                     // The gallery takes 27.5% of the view width. For example, a width of 1920
@@ -595,10 +595,10 @@ namespace TelnoBex.Droid
                         if (selprod != null && e.View != null && !string.IsNullOrEmpty(selprod.Name))
                         {
                             ClipData data = ClipData.NewPlainText(selprod.Name, selprod.Name);
-                            ClipData dexArecka1 = ClipData.NewPlainText(selprod.ImageDirectory, selprod.ImageDirectory);
-                            ClipData dexArecka2 = ClipData.NewPlainText(selprod.ImageFileName, selprod.ImageFileName);
-                            data.AddItem(dexArecka1.GetItemAt(0));
-                            data.AddItem(dexArecka2.GetItemAt(0));
+                            ClipData dirClip = ClipData.NewPlainText(selprod.ImageDirectory, selprod.ImageDirectory);
+                            ClipData fileClip = ClipData.NewPlainText(selprod.ImageFileName, selprod.ImageFileName);
+                            data.AddItem(dirClip.GetItemAt(0));
+                            data.AddItem(fileClip.GetItemAt(0));
                             this.popover.expandableistView.SetOnDragListener(hvsv);
                             // The shadow uses the row's icon when there is one, and the whole row
                             // otherwise.
@@ -751,7 +751,7 @@ namespace TelnoBex.Droid
 
                         if (v != null && v.GetType() == typeof(LayerRelativeView))
                         {
-                            int _fheight = popover.expandableistView.Width;
+                            int _fwidth = popover.expandableistView.Width;
                         }
                         break;
                     }

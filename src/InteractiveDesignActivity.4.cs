@@ -173,7 +173,7 @@ namespace TelnoBex.Droid
 
             // All ten settings and checkboxes are set, storage is written once, and
             // InvalidateViews redraws the rows so the checks appear.
-            ButtonElement btnTips = new ButtonElement("Select All Zones", (o, e) =>
+            ButtonElement btnSelectAll = new ButtonElement("Select All Zones", (o, e) =>
             {
 
                 ProPresenter.App.Settings.Zone1 = true;
@@ -268,7 +268,7 @@ namespace TelnoBex.Droid
                 ProPresenter.App.Settings.Write();
             };
             // BOTTOM MENU
-            s01.Add(btnTips);
+            s01.Add(btnSelectAll);
             s01.Add(Zone1);
             s01.Add(Zone2);
             s01.Add(Zone3);
@@ -561,14 +561,14 @@ namespace TelnoBex.Droid
                     lv.SetScaleType(ImageView.ScaleType.FitXy);
                     lv.SetBackgroundColor(Android.Graphics.Color.Transparent);
 
-                    // Despite the names, mDialogHeight holds the view width and mDialogWidth the
+                    // nObjectWidth holds the view width and nObjectHeight the
                     // height, both 75% of the bitmap. A 400x300 bitmap gives 300 (width) and 225
                     // (height). LayoutParams, Size, Width and Height all take them in that order.
-                    int mDialogHeight = (int)(bmp.Width * 0.75);
-                    int mDialogWidth = (int)(bmp.Height * 0.75);
+                    int nObjectWidth = (int)(bmp.Width * 0.75);
+                    int nObjectHeight = (int)(bmp.Height * 0.75);
 
                     lv.SetImageBitmap(bmp);
-                    lv.LayoutParameters = new Android.Widget.RelativeLayout.LayoutParams(mDialogHeight, mDialogWidth);
+                    lv.LayoutParameters = new Android.Widget.RelativeLayout.LayoutParams(nObjectWidth, nObjectHeight);
                     // X must match the Position given to the design item below, so the view and
                     // the model agree on placement.
                     lv.SetX(nViewXOffset);
@@ -578,14 +578,14 @@ namespace TelnoBex.Droid
                     //here we graph all the data on the drawing screen.
                     ProPresenter.DesignItem NewDesignItem = new ProPresenter.DesignItem();
 
-                    NewDesignItem.Size = new System.Drawing.SizeF(mDialogHeight, mDialogWidth);
+                    NewDesignItem.Size = new System.Drawing.SizeF(nObjectWidth, nObjectHeight);
                     NewDesignItem.Position = new System.Drawing.PointF(nViewXOffset, 0);
                     // These flags are floats, with 0 meaning off.
                     NewDesignItem.IsHidden = 0f;
                     NewDesignItem.IsLocked = 0f;
                     NewDesignItem.IsPattern = 0f;
-                    NewDesignItem.Width = mDialogHeight;
-                    NewDesignItem.Height = mDialogWidth;
+                    NewDesignItem.Width = nObjectWidth;
+                    NewDesignItem.Height = nObjectHeight;
                     NewDesignItem.Common = lo.Name;
                     NewDesignItem.Name = lo.Name;
                     NewDesignItem.ObjectID = lo.ObjectID;
@@ -623,12 +623,12 @@ namespace TelnoBex.Droid
                     lv.dItem.Width = NewDesignItem.Width;
                     lv.dItem.Height = NewDesignItem.Height;
 
-                    View hScrollView = ((HVScrollView)View).GetChildAt(0);
+                    View layerView = ((HVScrollView)View).GetChildAt(0);
                     // The new view is added only when the scroll view's first child is exactly a
                     // LayerRelativeView. The GetType comparison does not match subclasses.
-                    if (hScrollView != null && hScrollView.GetType() == typeof(LayerRelativeView))
+                    if (layerView != null && layerView.GetType() == typeof(LayerRelativeView))
                     {
-                        ((LayerRelativeView)hScrollView).AddView(lv);
+                        ((LayerRelativeView)layerView).AddView(lv);
                     }
 
 
@@ -676,7 +676,7 @@ namespace TelnoBex.Droid
                     });
 
                     string plantCommon = selectedView.dItem.Common;
-                    string cat = "Add '" + selectedView.dItem.Common + "' to Favorites?";
+                    string sMsg = "Add '" + selectedView.dItem.Common + "' to Favorites?";
 
                     //Dismiss Loading
                     ProPresenter.App.DisposeLoadingView();
@@ -691,7 +691,7 @@ namespace TelnoBex.Droid
                     });
 
                     builder.SetTitle(plantCommon);
-                    builder.SetMessage(cat);
+                    builder.SetMessage(sMsg);
                     builder.SetCancelable(true);
                     builder.Create().Show();
                 }

@@ -516,19 +516,19 @@ namespace TelnoBex.Droid
                     httppopup.SetCancelable(true);
                     httppopup.expandableistView.ChildClick += (object sender, ExpandableListView.ChildClickEventArgs e) =>
                     {
-                        HttpCategories grid = null;
-                        if (httppopup.iela != null) grid = httppopup.iela.GetSelectedProduct();
-                        if (grid != null)
+                        HttpCategories row = null;
+                        if (httppopup.iela != null) row = httppopup.iela.GetSelectedProduct();
+                        if (row != null)
                         {
                             try
                             {
-                                Toast.MakeText(this.View.Context, grid.SubCategory, ToastLength.Short).Show();
+                                Toast.MakeText(this.View.Context, row.SubCategory, ToastLength.Short).Show();
                                 // The subcategory is rebuilt from only the ids and name held by
                                 // the row. That is all the grid query uses here.
                                 LandscapeSubCategory scat = new LandscapeSubCategory();
-                                scat.CategoryId = grid.CategoryID;
-                                scat.SubCategoryId = grid.SubcategoryID;
-                                scat.SubCategoryName = grid.SubCategory;
+                                scat.CategoryId = row.CategoryID;
+                                scat.SubCategoryId = row.SubcategoryID;
+                                scat.SubCategoryName = row.SubCategory;
 
                                 ShowHttpImageLibraryDialog(scat, string.Empty, httppopup);
                             }
