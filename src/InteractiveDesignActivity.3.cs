@@ -179,7 +179,7 @@ namespace TelnoBex.Droid
             {
                 if (lrv != null && lrv.GetType() == typeof(LayerRelativeView))
                 {
-                    int nIndex = ((LayerRelativeView)lrv).IndexOfChild(control);
+                    int nIndex = lrv.IndexOfChild(control);
                     // Only index 1 and up are touched, and child 0 is never moved. A non-pattern
                     // control first drops to index 1 so the next pass can lift it from the bottom
                     // of the stack.
@@ -193,9 +193,9 @@ namespace TelnoBex.Droid
 
             if (lrv != null && lrv.GetType() == typeof(LayerRelativeView))
             {
-                for (int i = 1; i < ((LayerRelativeView)lrv).ChildCount; i++)
+                for (int i = 1; i < lrv.ChildCount; i++)
                 {
-                    View img = ((LayerRelativeView)lrv).GetChildAt(i);
+                    View img = lrv.GetChildAt(i);
                     if (img != null && img.GetType() == typeof(LayerImageView) && ((LayerImageView)img).dItem != null && ((LayerImageView)img).dItem.IsPattern < 1)
                     {
                         // Compares bottom edges taken from the model (Position.Y + Size.Height),
@@ -205,12 +205,12 @@ namespace TelnoBex.Droid
                         // control, but against 320 it stays.
                         if (control != (LayerImageView)img && control.dItem.Position.Y + control.dItem.Size.Height >= ((LayerImageView)img).dItem.Position.Y + ((LayerImageView)img).dItem.Size.Height)
                         {
-                            int nNew = ((LayerRelativeView)lrv).IndexOfChild(img);
-                            int nIndex = ((LayerRelativeView)lrv).IndexOfChild(control);
+                            int nNew = lrv.IndexOfChild(img);
+                            int nIndex = lrv.IndexOfChild(control);
                             // Detaching a control that sits below the item shifts the item down
                             // one, so control then goes in right after it at the item's old index.
                             if (nIndex < nNew) nNew--;
-                            if (nNew < ((LayerRelativeView)lrv).ChildCount - 1)
+                            if (nNew < lrv.ChildCount - 1)
                             {
                                 lrv.DetachView(nIndex);
                                 lrv.AttachView(control, nNew + 1, control.LayoutParameters);
@@ -222,9 +222,9 @@ namespace TelnoBex.Droid
 
             if (lrv != null && lrv.GetType() == typeof(LayerRelativeView))
             {
-                for (int i = 1; i < ((LayerRelativeView)lrv).ChildCount; i++)
+                for (int i = 1; i < lrv.ChildCount; i++)
                 {
-                    View img = ((LayerRelativeView)lrv).GetChildAt(i);
+                    View img = lrv.GetChildAt(i);
                     if (img != null && img.GetType() == typeof(LayerImageView) && ((LayerImageView)img).dItem != null && ((LayerImageView)img).dItem.IsPattern > 0)
                     {
                         pArrangeLayers.Add((LayerImageView)img);
@@ -244,7 +244,7 @@ namespace TelnoBex.Droid
                     if (lrv != null && lrv.GetType() == typeof(LayerRelativeView))
                     {
                         LayerImageView lv = pArrangeLayers[i - 1];
-                        int nIndex = ((LayerRelativeView)lrv).IndexOfChild(lv);
+                        int nIndex = lrv.IndexOfChild(lv);
                         if (nIndex > 1)
                         {
                             lrv.DetachView(nIndex);

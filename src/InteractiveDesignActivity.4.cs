@@ -121,13 +121,13 @@ namespace TelnoBex.Droid
                 // half on dense screens: more than 720 px tall with density above 2, or 720 px or
                 // less with density 2 or more. A 1920x1080 screen at density 3 gets 960 px, at
                 // density 2 it gets 640.
-                int mDialogHeight = (int)((Resources.DisplayMetrics.HeightPixels));
-                int mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels/3));
+                int mDialogHeight = Resources.DisplayMetrics.HeightPixels;
+                int mDialogWidth = Resources.DisplayMetrics.WidthPixels/3;
 
                 if (Resources.DisplayMetrics.HeightPixels > 720 && Resources.DisplayMetrics.Density > 2 ||
                         Resources.DisplayMetrics.HeightPixels <= 720 && Resources.DisplayMetrics.Density >= 2)
                 {
-                    mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 2));
+                    mDialogWidth = Resources.DisplayMetrics.WidthPixels / 2;
                 }
 
 
@@ -297,13 +297,13 @@ namespace TelnoBex.Droid
                 lv_dialog.SetTitle("Select Climate Zones");
                 lv_dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
 
-                int mDialogHeight = (int)((Resources.DisplayMetrics.HeightPixels));
-                int mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels/3));
+                int mDialogHeight = Resources.DisplayMetrics.HeightPixels;
+                int mDialogWidth = Resources.DisplayMetrics.WidthPixels/3;
 
                 if (Resources.DisplayMetrics.HeightPixels > 720 && Resources.DisplayMetrics.Density > 2 ||
                         Resources.DisplayMetrics.HeightPixels <= 720 && Resources.DisplayMetrics.Density >= 2)
                 {
-                    mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 2));
+                    mDialogWidth = Resources.DisplayMetrics.WidthPixels / 2;
                 }
 
 
@@ -402,13 +402,13 @@ namespace TelnoBex.Droid
                 lv_dialog.RequestWindowFeature((int)WindowFeatures.LeftIcon);
                 lv_dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
 
-                int mDialogHeight = (int)((Resources.DisplayMetrics.HeightPixels));
-                int mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 3));
+                int mDialogHeight = Resources.DisplayMetrics.HeightPixels;
+                int mDialogWidth = Resources.DisplayMetrics.WidthPixels / 3;
 
                 if (Resources.DisplayMetrics.HeightPixels > 720 && Resources.DisplayMetrics.Density > 2 ||
                         Resources.DisplayMetrics.HeightPixels <= 720 && Resources.DisplayMetrics.Density >= 2)
                 {
-                    mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 2));
+                    mDialogWidth = Resources.DisplayMetrics.WidthPixels / 2;
                 }
 
 

@@ -317,7 +317,7 @@ namespace TelnoBex.Droid
                             if (httpgrid.hila != null) grid = httpgrid.hila.GetSelectedProduct(ie.Position);
                             if (grid != null)
                             {
-                                ProPresenter.LandscapeObject imgObject = (ProPresenter.LandscapeObject)grid.SubCategoryList[ie.Position];
+                                ProPresenter.LandscapeObject imgObject = grid.SubCategoryList[ie.Position];
                                 if (imgObject != null)
                                 {
                                     Toast.MakeText(this.View.Context, imgObject.Name + " Image ", ToastLength.Short).Show();
@@ -439,7 +439,7 @@ namespace TelnoBex.Droid
                     var metrics = Resources.DisplayMetrics;
                     float hhi = metrics.HeightPixels;
                     // The row height is 0.1875 of the display height. For 1920 px, that is 360.
-                    hhi = (int)((float)hhi * 0.1875f);
+                    hhi = (int)(hhi * 0.1875f);
 
                     //have to set early in case there is lag in the db call
                     httppopup.GetData(httpimglist, (int)hhi);
@@ -753,7 +753,7 @@ namespace TelnoBex.Droid
                         if ((fLastZoomFactor * fBaseHeight) < nDisplayHeight || fZoomFactor == 1)
                             nScrollOffset = 0;
 
-                        this.View.ScrollTo((int)(nDisplayWidth * (float)fMultiplier), nScrollOffset);
+                        this.View.ScrollTo((int)(nDisplayWidth * fMultiplier), nScrollOffset);
                     });
   
                     // Pinch zooming calls this repeatedly, so the toast only shows for
@@ -836,7 +836,7 @@ namespace TelnoBex.Droid
                     ((ImageView)((LayerRelativeView)view).GetChildAt(0)).LayoutParameters = new Android.Widget.RelativeLayout.LayoutParams(nNewWidth, nNewHeigth);
                     // Centres the photo on screen. With a 1080 pixel wide display and a 1067 wide
                     // image, X is (1080 - 1067) / 2 = 6.
-                    nViewXOffset = (Resources.DisplayMetrics.WidthPixels - (int)nNewWidth) / 2;
+                    nViewXOffset = (Resources.DisplayMetrics.WidthPixels - nNewWidth) / 2;
                     ((ImageView)((LayerRelativeView)view).GetChildAt(0)).SetX(nViewXOffset);
                     bIsDirty = true;
 
