@@ -460,8 +460,7 @@ namespace TelnoBex.Droid
                                             handleView.bSelected = true;
                                             handleView.BringToFront();
 
-                                            int nNew = nGlobalHandleSize;
-                                            handleView.Scale(((LayerImageView)img).GetX() - nNew, ((LayerImageView)img).GetY() - nNew, ((LayerImageView)img).Width + (nNew * 2), ((LayerImageView)img).Height + (nNew * 2));
+                                            handleView.Scale(((LayerImageView)img).GetX() - nGlobalHandleSize, ((LayerImageView)img).GetY() - nGlobalHandleSize, ((LayerImageView)img).Width + (nGlobalHandleSize * 2), ((LayerImageView)img).Height + (nGlobalHandleSize * 2));
                                             View.Invalidate();
                                             MainActivity.ShowObjectIcon();
                                         }
@@ -670,8 +669,7 @@ namespace TelnoBex.Droid
                                             handleView.bSelected = true;
                                             handleView.BringToFront();
 
-                                            int nNew = nGlobalHandleSize;
-                                            handleView.Scale(((LayerImageView)img).GetX() - nNew, ((LayerImageView)img).GetY() - nNew, ((LayerImageView)img).Width + (nNew * 2), ((LayerImageView)img).Height + (nNew * 2));
+                                            handleView.Scale(((LayerImageView)img).GetX() - nGlobalHandleSize, ((LayerImageView)img).GetY() - nGlobalHandleSize, ((LayerImageView)img).Width + (nGlobalHandleSize * 2), ((LayerImageView)img).Height + (nGlobalHandleSize * 2));
                                             MainActivity.ShowObjectIcon();
                                         }
                                     }
@@ -802,8 +800,7 @@ namespace TelnoBex.Droid
                                     handleView.bSelected = true;
                                     handleView.BringToFront();
 
-                                    int nNew = nGlobalHandleSize;
-                                    handleView.Scale(((LayerImageView)img).GetX() - nNew, ((LayerImageView)img).GetY() - nNew, ((LayerImageView)img).Width + (nNew * 2), ((LayerImageView)img).Height + (nNew * 2));
+                                    handleView.Scale(((LayerImageView)img).GetX() - nGlobalHandleSize, ((LayerImageView)img).GetY() - nGlobalHandleSize, ((LayerImageView)img).Width + (nGlobalHandleSize * 2), ((LayerImageView)img).Height + (nGlobalHandleSize * 2));
                                     View.Invalidate();
                                     MainActivity.ShowObjectIcon();
                                 }

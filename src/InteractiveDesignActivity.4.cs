@@ -650,12 +650,10 @@ namespace TelnoBex.Droid
                         selectedView = lv;
                         selectedView.bSelected = true;
 
-                        int mGlobalHandleSize = nGlobalHandleSize;
-
                         // The handle box surrounds the item with nGlobalHandleSize padding on
                         // every side. With a handle size of 20, an item of 300x225 and an x offset
                         // of 0, the box sits at (-20,-20) and measures 340x265.
-                        handleView.Scale((0 - mGlobalHandleSize) + nViewXOffset, 0 - mGlobalHandleSize, (int)(NewDesignItem.Width + (mGlobalHandleSize * 2)), (int)(NewDesignItem.Height + (mGlobalHandleSize * 2)));
+                        handleView.Scale((0 - nGlobalHandleSize) + nViewXOffset, 0 - nGlobalHandleSize, (int)(NewDesignItem.Width + (nGlobalHandleSize * 2)), (int)(NewDesignItem.Height + (nGlobalHandleSize * 2)));
 
                         Activity.RunOnUiThread(() =>
                        {
@@ -719,7 +717,7 @@ namespace TelnoBex.Droid
         private Task<Android.Graphics.Bitmap> GetFullImage(String uri)
         {
             // Task.Run keeps the blocking FTP Connect and Login off the calling thread.
-            Task<Android.Graphics.Bitmap> createGetAwaiterTask = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 Bitmap bmp = null;
                 string ftpServerIP, ftpUserID, ftpPassword;
@@ -780,7 +778,6 @@ namespace TelnoBex.Droid
 
                 return bmp;
             });
-            return createGetAwaiterTask;
         }
         #endregion
 	}
