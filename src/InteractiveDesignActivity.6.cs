@@ -489,7 +489,7 @@ namespace TelnoBex.Droid
                     selectedView = null;
                     if (handleView != null)
                     {
-                        handleView.Visibility = (ViewStates)ViewStates.Gone;
+                        handleView.Visibility = ViewStates.Gone;
                         handleView.Enabled = false;
                     }
                     View.Invalidate();

@@ -90,7 +90,7 @@ namespace TelnoBex.Droid
 						imv.SetImageBitmap(icon);
 						imv.LayoutParameters = new RelativeLayout.LayoutParams(icon.Width, icon.Height);
 
-						imv.SetX((int)nViewXOffset);
+						imv.SetX(nViewXOffset);
 						imv.SetY(0);
 						imv.DrawingCacheEnabled = true;
 

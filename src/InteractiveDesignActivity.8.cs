@@ -752,7 +752,7 @@ namespace TelnoBex.Droid
             {
                 foreach (var item in GenerateFileList(dir))
                 {
-                    fileList.Add((string)item);
+                    fileList.Add(item);
                 }
 
                 // The list already holds this folder's own files and those of the subfolders
