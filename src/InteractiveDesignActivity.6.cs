@@ -841,8 +841,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                             String sfile = Model.Title + ".jpg";
                             sfile = sfile.ToLower();
                             string filename = System.IO.Path.Combine(App.thumbnailDir, sfile);
-                            var dir = filename;
-                            var stream = new System.IO.FileStream(dir, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                            var stream = new System.IO.FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                             thmbm.Compress(Bitmap.CompressFormat.Jpeg, 60, stream);
                             stream.Close();
                             stream.Dispose();
@@ -851,9 +850,9 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                             thmbm.Dispose();
                             thmbm = null;
 
-                            if (System.IO.File.Exists(dir))
+                            if (System.IO.File.Exists(filename))
                             {
-                                Android.Net.Uri contentUri = Android.Net.Uri.FromFile(new Java.IO.File(dir));
+                                Android.Net.Uri contentUri = Android.Net.Uri.FromFile(new Java.IO.File(filename));
                                 View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
                             }
                         }

@@ -80,11 +80,7 @@ namespace TelnoBex.Droid
 
 						// The before icon is a quarter of the background width with aspect kept.
 						// Example: a 2000 x 1200 background gives a 500 px wide icon.
-						float scale = bit.Width * 0.25f;
-						float h = bit.Height * 0.25f;
-
-						float wid = scale;
-						float hei = h;
+						float wid = bit.Width * 0.25f;
 						Bitmap icon = GraphicsUtility.ScaleBitmapWithAspect(bit, wid, false);
 
 						imv.SetImageBitmap(icon);
@@ -152,11 +148,10 @@ namespace TelnoBex.Droid
 							selectedView = imv;
 							selectedView.bSelected = true;
 
-							int bgwid = nGlobalHandleSize;
 							// The handle surrounds the item by nGlobalHandleSize on each side.
 							// Example: a 500 x 300 item with size 40 gives a handle at
 							// (nViewXOffset - 40, -40) of 580 x 380.
-							handleView.Scale(0 - bgwid + nViewXOffset, 0 - bgwid, (int)item.Width + (bgwid * 2), (int)item.Height + (bgwid * 2));
+							handleView.Scale(0 - nGlobalHandleSize + nViewXOffset, 0 - nGlobalHandleSize, (int)item.Width + (nGlobalHandleSize * 2), (int)item.Height + (nGlobalHandleSize * 2));
 
 							// Posting runs the handle update after the new view has been added to
 							// the layout.
