@@ -197,7 +197,7 @@ namespace TelnoBex.Droid
 
 
                             Android.Net.Uri contentUri = Android.Net.Uri.FromFile(App._Camerafile);
-                            View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
+                            View.Context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, contentUri));
 
 
                             int targetW = Resources.DisplayMetrics.WidthPixels;
@@ -587,7 +587,7 @@ namespace TelnoBex.Droid
 
                         cameradialog.SetTitle("Choose Background Picture");  // set title...
 
-                        cameradialog.RequestWindowFeature(3);
+                        cameradialog.RequestWindowFeature((int)WindowFeatures.LeftIcon);
                         cameradialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
 
                         // The dialog is full height and a third of the screen wide, or half as
@@ -604,7 +604,7 @@ namespace TelnoBex.Droid
 
                         CameraMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
                         cameradialog.SetContentView(CameraMenu);
-                        cameradialog.SetFeatureDrawableResource(3, Resource.Drawable.Icon);
+                        cameradialog.SetFeatureDrawableResource((int)WindowFeatures.LeftIcon, Resource.Drawable.Icon);
                         cameradialog.Window.SetGravity(GravityFlags.Center);
                         cameradialog.SetCanceledOnTouchOutside(true);
                         cameradialog.SetCancelable(true);
@@ -761,7 +761,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                         // Asks the media scanner to index the PNG so it shows in
                                         // the gallery. The toast reports only whether the file
                                         // exists.
-                                        View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
+                                        View.Context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, contentUri));
                                         if (System.IO.File.Exists(bmpfile.AbsolutePath))
                                             Toast.MakeText(App._lastcontext, "Design Saved To Gallery", ToastLength.Long).Show();
                                         else
@@ -789,7 +789,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                 );
                 senddialog.SetTitle("Email or Save Design");  // set title...
 
-                senddialog.RequestWindowFeature(3);
+                senddialog.RequestWindowFeature((int)WindowFeatures.LeftIcon);
                 senddialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
 
                 // Same sizing rule as the camera dialog.
@@ -803,7 +803,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
 
                 printMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
                 senddialog.SetContentView(printMenu);
-                senddialog.SetFeatureDrawableResource(3, Resource.Drawable.iconmail);
+                senddialog.SetFeatureDrawableResource((int)WindowFeatures.LeftIcon, Resource.Drawable.iconmail);
                 senddialog.Window.SetGravity(GravityFlags.Center);
                 senddialog.SetCanceledOnTouchOutside(true);
                 senddialog.SetCancelable(true);
@@ -853,7 +853,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                             if (System.IO.File.Exists(filename))
                             {
                                 Android.Net.Uri contentUri = Android.Net.Uri.FromFile(new Java.IO.File(filename));
-                                View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
+                                View.Context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, contentUri));
                             }
                         }
                     }
