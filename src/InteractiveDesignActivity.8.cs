@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 using MonoCross.Droid;
 using ProPresenter;
+using TelnoBex.Controllers;
 using Android.Dialog;
 using ProPresenter.Utility;
 using System;
@@ -100,7 +101,7 @@ namespace TelnoBex.Droid
 
             // A design titled "New Design" has no saved name, so it goes straight to Save As with
             // the "No" choice included.
-            if (Model.Title == "New Design")
+            if (Model.Title == DesignController.NewTitle)
             {
                 bNewDesign = true;
                 ShowSaveAsDialog(true);
@@ -190,7 +191,7 @@ namespace TelnoBex.Droid
         {
             if (this.View == null) return;
 
-            if (Model.Title == "New Design")
+            if (Model.Title == DesignController.NewTitle)
             {
                 bNewDesign = true;
                 ShowSaveAsDialog(true);
@@ -1088,9 +1089,8 @@ namespace TelnoBex.Droid
                         }
 
                         //Use Password for "encryption" of the packaged design
-                        string sPassword = "_Companion_#V18.0#";
                         // A packaging failure makes Save return false.
-                        ZipFiles(newdir, targetPath, sPassword, false);
+                        ZipFiles(newdir, targetPath, DesignPackage.Password, false);
 
                 
                     }
