@@ -629,17 +629,17 @@ namespace TelnoBex.Droid
             View.Post(() =>
             {
                 Dialog senddialog = new Dialog(View.Context, Android.Resource.Style.Theme);
-                ListView printMenu = new ListView(View.Context);
+                ListView sendMenu = new ListView(View.Context);
 
                 string[] lItems = new string[] { "Email Design", "Save Design to Gallery", "Cancel" };
                 ArrayAdapter<string> dItems = new ArrayAdapter<string>(View.Context,
 Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
-                printMenu.Adapter = dItems;
+                sendMenu.Adapter = dItems;
 
 
                 // The Dismiss after the switch runs for every choice, so the dismissals in case 2
                 // and in the catch blocks repeat it.
-                printMenu.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>((object sender, AdapterView.ItemClickEventArgs e) =>
+                sendMenu.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>((object sender, AdapterView.ItemClickEventArgs e) =>
                 {
                     switch (e.Position)
                     {
@@ -653,21 +653,21 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                 Bitmap bm = BuildProjectImage(false);
                                 if (bm != null)
                                 {
-                                    Java.IO.File pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                    Java.IO.File designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                                 Android.OS.Environment.DirectoryDcim), "Designs");
                                     // Below API 30 designs go to DCIM/Designs. On 30 and later
                                     // they go to Documents/Designs, in both the email and gallery
                                     // cases.
                                     if ((int)Build.VERSION.SdkInt >= 30)
                                     {
-                                        pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                        designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                                     Android.OS.Environment.DirectoryDocuments), "Designs");
                                     }
-                                    if (!pdfout.Exists())
-                                        pdfout.Mkdirs();
-                                    if (pdfout.Exists())
+                                    if (!designsFolder.Exists())
+                                        designsFolder.Mkdirs();
+                                    if (designsFolder.Exists())
                                     {
-                                        Java.IO.File bmpfile = new Java.IO.File(pdfout, Model.Title + ".jpg");
+                                        Java.IO.File bmpfile = new Java.IO.File(designsFolder, Model.Title + ".jpg");
                                         System.IO.FileStream stream = new System.IO.FileStream(bmpfile.AbsolutePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                                         //store
                                         bm.Compress(Bitmap.CompressFormat.Jpeg, 60, stream);
@@ -710,19 +710,19 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                 Bitmap bm = BuildProjectImage(false);
                                 if (bm != null)
                                 {
-                                    Java.IO.File pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                    Java.IO.File designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                                 Android.OS.Environment.DirectoryDcim), "Designs");
                                     if ((int)Build.VERSION.SdkInt >= 30)
                                     {
-                                        pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                        designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                              Android.OS.Environment.DirectoryDocuments), "Designs");
                                     }
-                                    if (!pdfout.Exists())
-                                        pdfout.Mkdirs();
-                                    if (pdfout.Exists())
+                                    if (!designsFolder.Exists())
+                                        designsFolder.Mkdirs();
+                                    if (designsFolder.Exists())
                                     {
                                         //save png
-                                        Java.IO.File bmpfile = new Java.IO.File(pdfout, Model.Title + ".png");
+                                        Java.IO.File bmpfile = new Java.IO.File(designsFolder, Model.Title + ".png");
                                         // Name collision rule: count the existing files that match
                                         // Title*.png and append that count. For example, with
                                         // "Yard.png" and "Yard1.png" present the count is 2,
@@ -733,13 +733,13 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                         {
 
                                             int i = 0;
-                                            foreach (string newpath in System.IO.Directory.GetFiles(pdfout.AbsolutePath, Model.Title + "*.png"))
+                                            foreach (string newpath in System.IO.Directory.GetFiles(designsFolder.AbsolutePath, Model.Title + "*.png"))
                                             {
                                                 i++;
                                             }
-                                            bmpfile = new Java.IO.File(pdfout, Model.Title + string.Format("{0}", i) + ".png");
+                                            bmpfile = new Java.IO.File(designsFolder, Model.Title + string.Format("{0}", i) + ".png");
                                             while (bmpfile.Exists())
-                                                bmpfile = new Java.IO.File(pdfout, Model.Title + string.Format("{0}", ++i) + ".png");
+                                                bmpfile = new Java.IO.File(designsFolder, Model.Title + string.Format("{0}", ++i) + ".png");
 
                                         }
                                         System.IO.FileStream stream = new System.IO.FileStream(bmpfile.AbsolutePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
@@ -801,8 +801,8 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                 }
                 senddialog.Window.SetLayout(nWidth, nHeight);
 
-                printMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
-                senddialog.SetContentView(printMenu);
+                sendMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
+                senddialog.SetContentView(sendMenu);
                 senddialog.SetFeatureDrawableResource((int)WindowFeatures.LeftIcon, Resource.Drawable.iconmail);
                 senddialog.Window.SetGravity(GravityFlags.Center);
                 senddialog.SetCanceledOnTouchOutside(true);
