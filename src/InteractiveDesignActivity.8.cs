@@ -360,7 +360,7 @@ namespace TelnoBex.Droid
             string fName = "";
             bool bSave = false;
 
-            var root = new Android.Dialog.Section { };
+            var nameSection = new Android.Dialog.Section { };
             var fileName = new EntryElement("File Name:", fName, 17) { };
             fileName.Hint = "File Name";
             // fName follows every edit, because the Save As handler reads it rather than the
@@ -369,9 +369,9 @@ namespace TelnoBex.Droid
             {
                 fName = fileName.Value;
             };
-            root.Add(fileName);
+            nameSection.Add(fileName);
 
-            var roo = new Android.Dialog.Section { };
+            var buttonSection = new Android.Dialog.Section { };
             var save = new Android.Dialog.ButtonElement("Save As", (o, e) =>
             {
                 string newTitle;
@@ -490,15 +490,15 @@ namespace TelnoBex.Droid
                 dialog.Dismiss();
             });
 
-            roo.Add(save);
+            buttonSection.Add(save);
 
             // do not add a no when selecting 'Save As'  bSaveNewDesign is set in the caller
-            if (bSaveNewDesign) roo.Add(noSave);
-            roo.Add(cancel);
+            if (bSaveNewDesign) buttonSection.Add(noSave);
+            buttonSection.Add(cancel);
 
             var allSections = new RootElement("Save Design As") { };
-            allSections.Add(root);
-            allSections.Add(roo);
+            allSections.Add(nameSection);
+            allSections.Add(buttonSection);
 
             var adapter = new DialogAdapter(this.View.Context, allSections, null);
 
