@@ -8,7 +8,6 @@ using Android.App;
 using Android.OS;
 using Android.Widget;
 using ProPresenter;
-using TelnoBex.Controllers;
 using Android.Gms.Ads;
 using Android.Gms.Ads.Formats;
 using Java.Lang;
@@ -329,7 +328,7 @@ namespace TelnoBex.Droid
 			try
 			{
 				string newName = string.Empty;
-				if(Model.Title == DesignController.NewTitle)
+				if(Model.Title == "New Design")
 				{
                     // Names from "New Design 1" to "New Design 49" are tried, and the first one
                     // without a .plcd file is used. If all exist, newName keeps the last
@@ -374,7 +373,7 @@ namespace TelnoBex.Droid
 				}
 
 				MainActivity.designView = null;
-				MainActivity._legacybar.Title = MainActivity.HomeTitle;
+				MainActivity._legacybar.Title = "PRO Landscape Home";
 
 				// base.OnStop runs on both paths, because Android requires fragments to call
 				// through to the base method.
@@ -655,7 +654,7 @@ namespace TelnoBex.Droid
 				}
 
 				MainActivity.designView = null;
-				MainActivity._legacybar.Title = MainActivity.HomeTitle;
+				MainActivity._legacybar.Title = "PRO Landscape Home";
 				// Exit and dirty flags are reset so the next design starts clean.
 				bCancelExit = false;
 				bIsDirty = false;

@@ -11,7 +11,6 @@ using Android.Views;
 using Android.Widget;
 using MonoCross.Droid;
 using ProPresenter;
-using TelnoBex.Controllers;
 using Android.Dialog;
 using ProPresenter.Utility;
 using System;
@@ -101,7 +100,7 @@ namespace TelnoBex.Droid
 
             // A design titled "New Design" has no saved name, so it goes straight to Save As with
             // the "No" choice included.
-            if (Model.Title == DesignController.NewTitle)
+            if (Model.Title == "New Design")
             {
                 bNewDesign = true;
                 ShowSaveAsDialog(true);
@@ -191,7 +190,7 @@ namespace TelnoBex.Droid
         {
             if (this.View == null) return;
 
-            if (Model.Title == DesignController.NewTitle)
+            if (Model.Title == "New Design")
             {
                 bNewDesign = true;
                 ShowSaveAsDialog(true);
@@ -1089,8 +1088,9 @@ namespace TelnoBex.Droid
                         }
 
                         //Use Password for "encryption" of the packaged design
+                        string sPassword = "_Companion_#V18.0#";
                         // A packaging failure makes Save return false.
-                        ZipFiles(newdir, targetPath, DesignPackage.Password, false);
+                        ZipFiles(newdir, targetPath, sPassword, false);
 
                 
                     }
