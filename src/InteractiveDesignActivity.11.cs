@@ -394,8 +394,8 @@ namespace TelnoBex.Droid
                                 int nPadding = (int)(nInset * 0.0625f);
                                 int px = nInset + nPadding;
                                 int nIndex = px + nPadding;
-                                _ida.popseek.Update((int)nIndex, (int)(MainActivity._legacybar.Height + nInset * 7), nInset * 7, nInset, false);
-                                _ida.popseek.ShowAtLocation(_ida.View, GravityFlags.NoGravity, (int)nIndex, (int)(MainActivity._legacybar.Height + nInset * 7));
+                                _ida.popseek.Update(nIndex, MainActivity._legacybar.Height + nInset * 7, nInset * 7, nInset, false);
+                                _ida.popseek.ShowAtLocation(_ida.View, GravityFlags.NoGravity, nIndex, MainActivity._legacybar.Height + nInset * 7);
                                 _ida.seek.Visibility = ViewStates.Visible;
 
                                 // 360 and 0 are the same orientation; the slider progress takes

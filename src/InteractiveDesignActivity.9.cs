@@ -36,7 +36,7 @@ namespace TelnoBex.Droid
         public bool PresentSelectListView(int x, int y)
         {
             var pView = (ViewGroup)(HVScrollView)View;
-            var layerRelative = (View)pView.GetChildAt(0);
+            var layerRelative = pView.GetChildAt(0);
             if (layerRelative != null)
                 if (layerRelative.GetType() == typeof(LayerRelativeView))
                 {
@@ -431,7 +431,7 @@ namespace TelnoBex.Droid
                                     }
                                     // Assign image
                                     iView.SetImageBitmap(bmp);
-                                    iView.LayoutParameters = new RelativeLayout.LayoutParams((int)_ida.selectedView.Width, (int)_ida.selectedView.Height);
+                                    iView.LayoutParameters = new RelativeLayout.LayoutParams(_ida.selectedView.Width, _ida.selectedView.Height);
                                     // Offset 20pt from original object, does not currently
                                     // verify offset is out of bounds
                                     iView.SetX(_ida.selectedView.GetX() + 20);
