@@ -343,9 +343,8 @@ namespace TelnoBex.Droid
                         
                         RootElement rootElement = new RootElement("");
                         rootElement.Add(section);
-                        RootElement rootElementLayer = rootElement;
                         
-                        DialogAdapter da = new DialogAdapter(_context, rootElementLayer);
+                        DialogAdapter da = new DialogAdapter(_context, rootElement);
                         
                         ListView list = new ListView(_context) { Adapter = da };
 

@@ -227,10 +227,8 @@ namespace TelnoBex.Droid
                                     iView.SetBackgroundColor(Color.Transparent);
 
                                     // Default to 200px for each direction
-                                    float imgW = (bmp1.Width) * 0.5f;
-                                    float imgH = (bmp1.Height) * 0.5f;
-                                    float newWidth = imgW;
-                                    float newHeight = imgH;
+                                    float newWidth = (bmp1.Width) * 0.5f;
+                                    float newHeight = (bmp1.Height) * 0.5f;
                                     float minSize = 200f;
                                     // Get percentage reduced or increased from 200px
                                     if (newHeight < minSize && bmp1.Height > 0)
