@@ -223,7 +223,7 @@ namespace TelnoBex.Droid
                                         msg += System.Environment.NewLine;
                                         msg += "Tap the green starting square to finish.";
 
-                                        ProPresenter.App.ShowTipMessage(title, msg, _ida.View.Context, 1);
+                                        ProPresenter.App.ShowTipMessage(title, msg, _ida.View.Context, (int)ProPresenter.App.ToolType.UsePattern);
                                     }
 
                                     // Locking makes Down on this item return false. Alpha 150 of

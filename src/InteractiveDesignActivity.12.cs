@@ -433,7 +433,7 @@ namespace TelnoBex.Droid
                                     message += System.Environment.NewLine;
                                     message += "The slider all the way to left or right\nresets the object without rotation.";
 
-                                    ProPresenter.App.ShowTipMessage(title, message, _ida.View.Context, 6);
+                                    ProPresenter.App.ShowTipMessage(title, message, _ida.View.Context, (int)ProPresenter.App.ToolType.Rotate);
                                 }
                             };
 
