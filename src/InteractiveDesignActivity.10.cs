@@ -9,6 +9,7 @@ using MonoCross.Droid;
 using TelnoBex.Services;
 using ProPresenter;
 using Android.Dialog;
+using ActionType = ProLandscapeHome.ActionType;
 
 namespace TelnoBex.Droid
 {
@@ -88,7 +89,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 0);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.MoveForward);
 												}
 											}
 										}
@@ -115,7 +116,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 1);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.MoveBackward);
 												}
 											}
 										}
@@ -142,7 +143,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 2);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.Duplicate);
 												}
 											}
 										}
@@ -169,7 +170,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 3);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.UsePattern);
 												}
 											}
 										}
@@ -196,7 +197,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 4);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.Delete);
 												}
 											}
 										}
@@ -238,7 +239,7 @@ namespace TelnoBex.Droid
 													// Action codes are not list positions: flip sends 11
 													// and rotate sends 12, while the first five items
 													// send 0 to 4.
-													OnContextItemClick((LayerRelativeView)firstLayout, 11);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.HorizontalFlip);
 												}
 											}
 										}
@@ -265,7 +266,7 @@ namespace TelnoBex.Droid
 												View childItem = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (childItem != null && childItem.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)childItem, 12);
+													OnContextItemClick((LayerRelativeView)childItem, (int)ActionType.Rotate);
 												}
 											}
 										}

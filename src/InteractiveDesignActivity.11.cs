@@ -42,6 +42,7 @@ using static Android.Icu.Text.CaseMap;
 using VideoCapture;
 using Android.Media;
 using Microsoft.AppCenter.Analytics;
+using ActionType = ProLandscapeHome.ActionType;
 
 namespace TelnoBex.Droid
 {
@@ -73,7 +74,7 @@ namespace TelnoBex.Droid
                     // Every action except rotate (12) hides the rotation slider. The popup is
                     // shrunk to 1x1 at the origin rather than dismissed, which lets rotate reopen
                     // it with Update and ShowAtLocation.
-                    if (_ida.seek != null && _ida.popseek !=  null && _ida.popseek.IsShowing && _ida.View != null && pos != 12)
+                    if (_ida.seek != null && _ida.popseek !=  null && _ida.popseek.IsShowing && _ida.View != null && pos != (int)ActionType.Rotate)
                     {
                         _ida.seek.Visibility = ViewStates.Gone;
                         _ida.seek.ClearFocus();
@@ -83,7 +84,7 @@ namespace TelnoBex.Droid
 
                     switch (pos)
                     {
-                        case 0:  // bring forward
+                        case (int)ActionType.MoveForward:  // bring forward
                             try
                             {
                                 if(lrview != null)
@@ -130,7 +131,7 @@ namespace TelnoBex.Droid
                             }
                             catch { }
                             break;
-                        case 1:  // send backward
+                        case (int)ActionType.MoveBackward:  // send backward
                             try
                             {
                                 if (lrview != null)
@@ -196,7 +197,7 @@ namespace TelnoBex.Droid
                             }
                             catch { }
                             break;
-                        case 2: // duplicate
+                        case (int)ActionType.Duplicate: // duplicate
                             try 
                             {
                                 if(lrview != null)
@@ -206,7 +207,7 @@ namespace TelnoBex.Droid
                             } 
                             catch { }
                             break;
-                        case 3:  // use as pattern
+                        case (int)ActionType.UsePattern:  // use as pattern
                             try 
                             {
                                 if (_ida.selectedView != null)
@@ -248,7 +249,7 @@ namespace TelnoBex.Droid
                             } 
                             catch { }
                         break;
-                        case 4: // delete
+                        case (int)ActionType.Delete: // delete
                             try 
                             {
                                 if (lrview != null && lrview.ChildCount > 0 && _ida != null && _ida.selectedView != null)
@@ -332,7 +333,7 @@ namespace TelnoBex.Droid
                         case 5: // join // moved to always show on objects toolbar
                         break;
 
-                        case 11:  // horizontal flip toggle
+                        case (int)ActionType.HorizontalFlip:  // horizontal flip toggle
                             try 
                             {
                                 if (_ida.selectedView != null)
@@ -369,7 +370,7 @@ namespace TelnoBex.Droid
                             catch { }
                         break;
 
-                        case 12:  // rotate selected item
+                        case (int)ActionType.Rotate:  // rotate selected item
                             // A second rotate while the slider shows hides it again and returns
                             // before the invalidate and BringToFront at the end.
                             if(_ida.popseek != null && _ida.seek != null && _ida.View != null)
