@@ -425,13 +425,13 @@ namespace TelnoBex.Droid
 				// Does nothing without a selection. _ida itself is not checked here.
 				if (_ida.selectedView != null)
 				{
-					ObjectsInfoItem dItem2 = new ObjectsInfoItem();
-					string commonUrl = string.Empty;
-					int nProjectId = -1;
-					int nSectionId = -1;
-					// Fills dItem2 from the selected item's ObjectID. The empty URL and -1 ids are
-					// passed as they stand.
-					ObjectFinder.Instance.GetObjectInfo(dItem2, (int)_ida.selectedView.dItem.ObjectID, commonUrl, nProjectId, nSectionId);
+					ObjectsInfoItem objectInfo = new ObjectsInfoItem();
+					string commonName = string.Empty;
+					int nCategoryId = -1;
+					int nSubCategoryId = -1;
+					// Fills objectInfo from the selected item's ObjectID. The empty common name and -1
+					// ids are passed as they stand.
+					ObjectFinder.Instance.GetObjectInfo(objectInfo, (int)_ida.selectedView.dItem.ObjectID, commonName, nCategoryId, nSubCategoryId);
 
 					Android.App.Dialog dialog = null;
 
@@ -447,25 +447,25 @@ namespace TelnoBex.Droid
 					botanical.Value = _ida.selectedView.dItem.Botanical;
 
 					StringElement category = new StringElement("Category", Resource.Layout.InfoListItemSubtitleOnly);
-					category.Value = dItem2.Category;
+					category.Value = objectInfo.Category;
 
 					StringElement subcategory = new StringElement("Subcategory", Resource.Layout.InfoListItemSubtitleOnly);
-					subcategory.Value = dItem2.Subcategory;
+					subcategory.Value = objectInfo.Subcategory;
 
 					StringElement zone = new StringElement("Climate Zones", Resource.Layout.InfoListItemSubtitleOnly);
-					zone.Value = dItem2.Zone;
+					zone.Value = objectInfo.Zone;
 
 					StringElement color = new StringElement("Color", Resource.Layout.InfoListItemSubtitleOnly);
-					color.Value = dItem2.Color;
+					color.Value = objectInfo.Color;
 
 					StringElement soil = new StringElement("Soil", Resource.Layout.InfoListItemSubtitleOnly);
-					soil.Value = dItem2.Soil;
+					soil.Value = objectInfo.Soil;
 
 					StringElement desc = new StringElement("Description", Resource.Layout.InfoListItemSubtitleOnly);
-					desc.Value = dItem2.Description;
+					desc.Value = objectInfo.Description;
 
 					StringElement contrib = new StringElement("Image Contributor", Resource.Layout.InfoListItemSubtitleOnly);
-					contrib.Value = dItem2.ImageContributor;
+					contrib.Value = objectInfo.ImageContributor;
 
 					// Common name, category and subcategory rows are always shown, even when
 					// empty. The other rows appear only with a non-empty value.
@@ -474,15 +474,15 @@ namespace TelnoBex.Droid
 						section.Add(botanical);
 					section.Add(category);
 					section.Add(subcategory);
-					if (!String.IsNullOrEmpty(dItem2.Zone))
+					if (!String.IsNullOrEmpty(objectInfo.Zone))
 						section.Add(zone);
-					if (!String.IsNullOrEmpty(dItem2.Color))
+					if (!String.IsNullOrEmpty(objectInfo.Color))
 						section.Add(color);
-					if (!String.IsNullOrEmpty(dItem2.Soil))
+					if (!String.IsNullOrEmpty(objectInfo.Soil))
 						section.Add(soil);
-					if (!String.IsNullOrEmpty(dItem2.Description))
+					if (!String.IsNullOrEmpty(objectInfo.Description))
 						section.Add(desc);
-					if (!String.IsNullOrEmpty(dItem2.ImageContributor))
+					if (!String.IsNullOrEmpty(objectInfo.ImageContributor))
 						section.Add(contrib);
 
 					RootElement root = new RootElement("Object Information") { section };
