@@ -338,7 +338,7 @@ namespace TelnoBex.Droid
                             {
                                 if (_ida.selectedView != null)
                                 {
-                                    bool bIsVertical = false;
+                                    bool bReset = false;
                                     // Angle -1 or Var2 "F" marks an item whose flip state is reset
                                     // outright. Otherwise Var1 toggles between 0 and 1. The second
                                     // argument to FlipImageView is true whenever Var1 goes back to
@@ -346,7 +346,7 @@ namespace TelnoBex.Droid
                                     // unchanged and passes false.
                                     if (_ida.selectedView.dItem.Angle == -1f || _ida.selectedView.dItem.Var2 == "F")  // ignore flipping for this object
                                     {
-                                        bIsVertical = true;
+                                        bReset = true;
                                         _ida.selectedView.dItem.Angle = 0;
                                         _ida.selectedView.dItem.Var1 = 0;
                                         _ida.selectedView.dItem.Var2 = string.Empty;
@@ -359,11 +359,11 @@ namespace TelnoBex.Droid
                                         }
                                         else if (_ida.selectedView.dItem.Var1 == 1)
                                         {
-                                            bIsVertical = true;
+                                            bReset = true;
                                             _ida.selectedView.dItem.Var1 = 0;
                                         }
                                     }
-                                    _ida.FlipImageView(null, bIsVertical, true);
+                                    _ida.FlipImageView(null, bReset, true);
                                     _ida.View.Invalidate();
                                 }
                             } 
@@ -394,9 +394,9 @@ namespace TelnoBex.Droid
                                 int nInset = (int)(MainActivity.nViewHeight / 12f);
                                 int nPadding = (int)(nInset * 0.0625f);
                                 int px = nInset + nPadding;
-                                int nIndex = px + nPadding;
-                                _ida.popseek.Update(nIndex, MainActivity._legacybar.Height + nInset * 7, nInset * 7, nInset, false);
-                                _ida.popseek.ShowAtLocation(_ida.View, GravityFlags.NoGravity, nIndex, MainActivity._legacybar.Height + nInset * 7);
+                                int nSeekX = px + nPadding;
+                                _ida.popseek.Update(nSeekX, MainActivity._legacybar.Height + nInset * 7, nInset * 7, nInset, false);
+                                _ida.popseek.ShowAtLocation(_ida.View, GravityFlags.NoGravity, nSeekX, MainActivity._legacybar.Height + nInset * 7);
                                 _ida.seek.Visibility = ViewStates.Visible;
 
                                 // 360 and 0 are the same orientation; the slider progress takes
