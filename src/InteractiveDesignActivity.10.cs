@@ -48,8 +48,8 @@ namespace TelnoBex.Droid
 							// one sixteenth of that, truncated. For example, nViewHeight 1200
 							// gives 100, 6 and width 106.
 							int dlgitem_height = (int)(MainActivity.nViewHeight / 12f);
-							int dlgpic_height = (int)(dlgitem_height * 0.0625f);
-							int width = dlgitem_height + dlgpic_height;
+							int dlgitem_margin = (int)(dlgitem_height * 0.0625f);
+							int width = dlgitem_height + dlgitem_margin;
 							// Reuse path. The menu items are built only on the first show or after
 							// the popup is dropped. Changes to the items or their handlers do not
 							// reach an existing popup; it is only moved and resized here.
@@ -317,17 +317,17 @@ namespace TelnoBex.Droid
 								if (_ida.seek == null)
 								{
 									_ida.seek = new SeekBar(_context);
-									int dlgpic_height2 = (int)(MainActivity.nViewHeight / 12f);
-									int dlgpic_height22 = (int)(dlgpic_height2 * 0.0625f);
-									int width2 = dlgpic_height2 + dlgpic_height22;
-									int fact_width2 = width2 + dlgpic_height22;
-									_ida.seek.SetMinimumWidth(dlgpic_height2 * 7);
-									_ida.seek.SetMinimumHeight(dlgpic_height2);
-									_ida.seek.Layout(fact_width2, dlgpic_height2 * 7, fact_width2 + dlgpic_height2 * 7, dlgpic_height2 * 8);
-									_ida.seek.SetX(fact_width2);
-									_ida.seek.SetY(dlgpic_height2 * 7);
-									_ida.seek.Left = fact_width2;
-									_ida.seek.Top = (dlgpic_height2 * 7);
+									int dlgitem_height2 = (int)(MainActivity.nViewHeight / 12f);
+									int dlgitem_margin2 = (int)(dlgitem_height2 * 0.0625f);
+									int width2 = dlgitem_height2 + dlgitem_margin2;
+									int seek_x = width2 + dlgitem_margin2;
+									_ida.seek.SetMinimumWidth(dlgitem_height2 * 7);
+									_ida.seek.SetMinimumHeight(dlgitem_height2);
+									_ida.seek.Layout(seek_x, dlgitem_height2 * 7, seek_x + dlgitem_height2 * 7, dlgitem_height2 * 8);
+									_ida.seek.SetX(seek_x);
+									_ida.seek.SetY(dlgitem_height2 * 7);
+									_ida.seek.Left = seek_x;
+									_ida.seek.Top = (dlgitem_height2 * 7);
 									// Progress maps directly to degrees. Both 0 and 360 mean no
 									// visible rotation, as the tip text below says.
 									_ida.seek.Max = 360;
@@ -393,14 +393,14 @@ namespace TelnoBex.Droid
 											_ida.View.Invalidate();
 										}
 									};
-									_ida.popseek = new PopupWindow(_ida.seek, dlgpic_height2 * 7, dlgpic_height2);
+									_ida.popseek = new PopupWindow(_ida.seek, dlgitem_height2 * 7, dlgitem_height2);
 									_ida.popseek.OutsideTouchable = false;
 									_ida.popseek.SplitTouchEnabled = true;
 									_ida.popseek.Touchable = true;
 									_ida.popseek.Focusable = false;
 								}
 								// Runs only when the seek bar already existed without a popup.
-								// dlgitem_height uses the same formula as dlgpic_height2, so the
+								// dlgitem_height uses the same formula as dlgitem_height2, so the
 								// sizes match.
 								if (_ida.popseek == null)
 								{
