@@ -562,11 +562,11 @@ namespace TelnoBex.Droid
                     {
                         // Only children whose type is exactly ImageView are cleaned.
                         // LayerImageView and any other subclass are passed over by this check.
-                        var vText = this.GetChildAt(i);
-                        if (vText != null)
-                            if (vText.GetType() == typeof(ImageView))
+                        var vChild = this.GetChildAt(i);
+                        if (vChild != null)
+                            if (vChild.GetType() == typeof(ImageView))
                                 {
-                                    var bBmp = ((ImageView)vText).GetDrawingCache(false);
+                                    var bBmp = ((ImageView)vChild).GetDrawingCache(false);
                                     if (bBmp != null)
                                     {
                                         if (!bBmp.IsRecycled)
@@ -576,10 +576,10 @@ namespace TelnoBex.Droid
                                             bBmp = null;
                                         }
                                     }
-                                    if (((ImageView)vText).Drawable != null)
+                                    if (((ImageView)vChild).Drawable != null)
                                     {
-                                        ((ImageView)vText).Drawable.Dispose();
-                                        ((ImageView)vText).DestroyDrawingCache();
+                                        ((ImageView)vChild).Drawable.Dispose();
+                                        ((ImageView)vChild).DestroyDrawingCache();
                                     }
                                     // Help clean up the memory
                                     GC.Collect(1);
