@@ -11,7 +11,7 @@ namespace TelnoBex.Droid
     {
         // The editor's outer view. Its one child is the LayerRelativeView, which DoZoom sizes and
         // scales: a drag pans it while zoomed, a pinch zooms it (the drop of gallery objects and
-        // the interception of a pan are in InteractiveDesignActivity.13.cs).
+        // the interception of a pan are in InteractiveDesignActivity.HVScrollView.DropAndPan.cs).
         public partial class HVScrollView : FrameLayout, ScaleGestureDetector.IOnScaleGestureListener
         {
             private InteractiveDesignActivity _ida;
@@ -23,7 +23,8 @@ namespace TelnoBex.Droid
             private bool mIsBeingDragged = false;
             private float mPinchScale = 1f;
 
-            // Set while two fingers pinch; the objects then take no touch (11.cs).
+            // Set while two fingers pinch; the objects then take no touch
+            // (InteractiveDesignActivity.LayerImageView.ActionsAndTouch.cs).
             public bool bScaling = false;
 
             public HVScrollView(Context context, InteractiveDesignActivity ida)
@@ -41,7 +42,7 @@ namespace TelnoBex.Droid
                 return child != null && (child.Width > Width || child.Height > Height);
             }
 
-            // The same conditions as the pan interception in 13.cs.
+            // The same conditions as the pan interception in HVScrollView.DropAndPan.cs.
             private bool CanPan()
             {
                 return _ida.selectedView == null && !_ida.bPatternMode && !_ida.bLockBackground
@@ -59,8 +60,8 @@ namespace TelnoBex.Droid
                 return base.DispatchTouchEvent(e);
             }
 
-            // Gets the touches no child took and those 13.cs intercepts once a drag passes the
-            // slop; the drag scrolls within the layer view's zoomed size.
+            // Gets the touches no child took and those HVScrollView.DropAndPan.cs intercepts once a
+            // drag passes the slop; the drag scrolls within the layer view's zoomed size.
             public override bool OnTouchEvent(MotionEvent e)
             {
                 if (bScaling || e.PointerCount > 1)
