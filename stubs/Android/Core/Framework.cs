@@ -58,13 +58,12 @@ namespace Android.Provider
 
 namespace Android.Hardware
 {
-    // Only the app's aliases name these (Camera.ShutterCallback and Camera.PictureCallback are no real types).
+    // Only the app's aliases name these (Camera.Parameters.FocusModes is no real type).
     public class Camera : Java.Lang.Object
     {
         public class Size : Java.Lang.Object { }
         public interface IPictureCallback { }
-        public class ShutterCallback : Java.Lang.Object { }
-        public class PictureCallback : Java.Lang.Object { }
+        public interface IShutterCallback { }
 
         public class Parameters : Java.Lang.Object
         {
