@@ -336,7 +336,7 @@ namespace TelnoBex.Droid
 					{
 						if ((App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.AccessCoarseLocation) != Android.Content.PM.Permission.Granted) ||
 							(App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted) ||
-							((int)Build.VERSION.SdkInt >= 33 && (int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.NearbyWifiDevices) != 0))
+							((int)Build.VERSION.SdkInt >= 33 && App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.NearbyWifiDevices) != Android.Content.PM.Permission.Granted))
 						{
 							//no permissions or not all
 							Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this.View.Context);
@@ -547,7 +547,7 @@ namespace TelnoBex.Droid
 					{
 						if ((App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.ReadExternalStorage) != Permission.Granted) ||
 							(App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted) ||
-							(int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != 0)
+							App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != Permission.Granted)
 						{
 							((Activity)App._lastcontext).RunOnUiThread(async () =>
 							{
@@ -557,7 +557,7 @@ namespace TelnoBex.Droid
 						}
 					}
 
-					if ((int)Build.VERSION.SdkInt >= 33 && (int)App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != 0)
+					if ((int)Build.VERSION.SdkInt >= 33 && App._lastcontext.CheckSelfPermission(Android.Manifest.Permission.Camera) != Permission.Granted)
 					{
 						((Activity)App._lastcontext).RunOnUiThread(async () =>
 						{
@@ -891,7 +891,7 @@ namespace TelnoBex.Droid
 
 			var update = new Section();
 
-			var upload = new ButtonElement("Register For Support", (o, e) =>
+			var register = new ButtonElement("Register For Support", (o, e) =>
 			{
 				if (string.IsNullOrEmpty(App.Settings.Name))
 				{
@@ -997,7 +997,7 @@ namespace TelnoBex.Droid
 			//*** migrate from old img2plc or ralradex plc folder
 			var migrate = new ButtonElement("Migrate Design Files", (o, e) =>
 			{
-				var saltString = "Migrate CyroLix Design Files";
+				var titleString = "Migrate CyroLix Design Files";
 				var messageString = "Please select the 'CyroLix' folder,\nand select 'Use This Folder' to migrate old design files to the new location.\n\nContinue?";
 				var builderMigrate = new Android.App.AlertDialog.Builder(App._lastcontext);
 				if (builderMigrate != null)
@@ -1018,7 +1018,7 @@ namespace TelnoBex.Droid
 					{
 						//nevermind
 					});
-					builderMigrate.SetTitle(saltString);
+					builderMigrate.SetTitle(titleString);
 					builderMigrate.SetMessage(messageString);
 					builderMigrate.Create().Show();
 				}
@@ -1027,7 +1027,7 @@ namespace TelnoBex.Droid
 			//*** add for files in Favorites that are from some other directory
 			var finder = new ButtonElement("Find Design Files", (o, e) =>
 			{
-				var saltString = "Find CyroLix Design Files";
+				var titleString = "Find CyroLix Design Files";
 				var messageString = "This feature selects folders to add Home design files from other folders on\nyour device to where the Home app can find them." + 
 									"\nTo begin, browse for a folder containing Home design files,\nand select 'Use This Folder' to add design files to the app's location." +
 									"\n\nContinue?";
@@ -1050,13 +1050,13 @@ namespace TelnoBex.Droid
 					{
 						//nevermind
 					});
-					builderMigrate.SetTitle(saltString);
+					builderMigrate.SetTitle(titleString);
 					builderMigrate.SetMessage(messageString);
 					builderMigrate.Create().Show();
 				}
 			});
 
-			update.Add(upload);
+			update.Add(register);
 			update.Add(support);
 
 #pragma warning disable CS0618 // Type or member is obsolete
@@ -1085,9 +1085,9 @@ namespace TelnoBex.Droid
 #pragma warning restore CS0618 // Type or member is obsolete
 
 			var exit = new Section("");
-			StringElement pickGlossyExit = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
+			StringElement exitElement = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
 
-			pickGlossyExit.Click += (sender, e) =>
+			exitElement.Click += (sender, e) =>
 			{
 				try
 				{
@@ -1102,7 +1102,7 @@ namespace TelnoBex.Droid
 				}
 			};
 
-			exit.Add(pickGlossyExit);
+			exit.Add(exitElement);
 
 			var root = new RootElement("Registration")
 			{
@@ -1190,8 +1190,7 @@ namespace TelnoBex.Droid
 						{
 							sdCardPath = App._lastcontext.GetExternalFilesDir(string.Empty).Path;
 
-							var checkPath = sdCardPath;
-							if (!Directory.Exists(checkPath)) Directory.CreateDirectory(checkPath);
+							if (!Directory.Exists(sdCardPath)) Directory.CreateDirectory(sdCardPath);
 
 							App.documentDir = sdCardPath;
 						}
@@ -1201,8 +1200,7 @@ namespace TelnoBex.Droid
 						//REFRESH THUMBFILES
 						if (!string.IsNullOrEmpty(App.documentDir))
 						{
-							var thumbsPath = App.documentDir;
-							var filePath = System.IO.Path.Combine(thumbsPath, App.thumbFolder);
+							var filePath = System.IO.Path.Combine(App.documentDir, App.thumbFolder);
 							if (!Directory.Exists(filePath)) Directory.CreateDirectory(filePath);
 
 							//Favorites
@@ -1357,13 +1355,13 @@ namespace TelnoBex.Droid
 									if (MainActivity.GetFreeSpace(App.documentDir) < 1750000)
 									{
 										var sFreeSpace = MainActivity.GetFreeSpaceString(App.documentDir);
-										var salt = "Low on device storage space, may not be able to open or save designs";
+										var title = "Low on device storage space, may not be able to open or save designs";
 										var message = "This device has only ";
 										message += sFreeSpace;
 										message += " free for saving designs.\n";
 										message += "Please consider freeing space by deleting old projects or other unused data from your device.";
 
-										App.ShowAlertDialog(salt, message, false);
+										App.ShowAlertDialog(title, message, false);
 									}
 								}
 							}
@@ -1423,7 +1421,7 @@ namespace TelnoBex.Droid
 									{
 										if (App.Settings.TipMigrate)
 										{
-											var saltString = "PRO Lanscape Home";
+											var titleString = "PRO Lanscape Home";
 											var messageString = "This version of CyroLix and your version of Android" +
 																"\nuse new folders to store Favorites and Design files.";
 											messageString += Environment.NewLine;
@@ -1461,7 +1459,7 @@ namespace TelnoBex.Droid
 											{
 												//nevermind
 											});
-											builderMigrate.SetTitle(saltString);
+											builderMigrate.SetTitle(titleString);
 											builderMigrate.SetMessage(messageString);
 											builderMigrate.SetCancelable(true);
 											builderMigrate.Create().Show();
@@ -1917,8 +1915,7 @@ namespace TelnoBex.Droid
 							var sPath = "Help/" + App.helpFile;
 							var dtRemote = CheckHelpFileDateFTP(sPath);
 
-							var aMidNight = (long)600000000;
-							var dlEarly = new DateTime(dtLocal.Ticks + aMidNight * 360);
+							var dlEarly = new DateTime(dtLocal.Ticks + TimeSpan.TicksPerMinute * 360);
 
 							if (dtRemote > dlEarly)
 							{
@@ -1975,9 +1972,9 @@ namespace TelnoBex.Droid
 				{
 					MainActivity.ShowHelpFile(nHelpChoice);
 				});
-				var salt = "Press OK To Download The Current Help Documents";
+				var title = "Press OK To Download The Current Help Documents";
 				var message = "Depending on your wireless speed\ndownloading the new help document\nmay take several minutes.";
-				builder.SetTitle(salt);
+				builder.SetTitle(title);
 				builder.SetMessage(message);
 				builder.SetCancelable(true);
 				builder.Create().Show();
@@ -2225,8 +2222,8 @@ namespace TelnoBex.Droid
 					dialog.Dismiss();
 
 				//open plc enumerate plcr from inscribed folders...
-				var salt = string.Empty;
-				var userDevice = new Section("Select Project Image To Share");
+				var title = string.Empty;
+				var projectImages = new Section("Select Project Image To Share");
 
 				//walk the folders
 				var account = new Section();
@@ -2235,9 +2232,7 @@ namespace TelnoBex.Droid
 				{
 					if (sdf.ToLower().EndsWith(".plcd"))
 					{
-						var jpgFile = sdf;
-
-						var jpgName = jpgFile.Remove(jpgFile.LastIndexOf('.'));
+						var jpgName = sdf.Remove(sdf.LastIndexOf('.'));
 						jpgName = jpgName + ".jpg";
 
 						var dName = System.IO.Path.GetFileName(jpgName);
@@ -2404,24 +2399,24 @@ namespace TelnoBex.Droid
 							};
 
 
-							userDevice.Add(element);
+							projectImages.Add(element);
 						}
 					}
 				}
-				if (userDevice.Count < 1)
+				if (projectImages.Count < 1)
 				{
 					//add blank entry
-					StringElement pickGlossy = new StringElement("No projects created to share.", Resource.Layout.blank)
+					StringElement noProjectsElement = new StringElement("No projects created to share.", Resource.Layout.blank)
 					{
 						Value = "Create a new project by tapping the red wellies."
 					};
-					userDevice.Add(pickGlossy);
+					projectImages.Add(noProjectsElement);
 				}
 
 				var exit = new Section("");
-				StringElement pickGlossyExit = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
+				StringElement exitElement = new StringElement("Exit", Resource.Layout.blank) { FontSize = 28, FontColor = Color.Blue, bCenter = true };
 
-				pickGlossyExit.Click += (sender, e) =>
+				exitElement.Click += (sender, e) =>
 				{
 					try
 					{
@@ -2436,11 +2431,11 @@ namespace TelnoBex.Droid
 					}
 				};
 
-				exit.Add(pickGlossyExit);
+				exit.Add(exitElement);
 
 				var root = new RootElement("")
 				{
-					userDevice,
+					projectImages,
 					exit
 				};
 

@@ -60,7 +60,7 @@ namespace TelnoBex.Droid
                         TextView p = v.FindViewById(Resource.Id.header) as TextView;
                         TextView tvPath = v.FindViewById(Resource.Id.path) as TextView;
 
-                        ImageView imgDelete = v.FindViewById(Resource.Id.ImageView_Type) as ImageView;
+                        ImageView imgType = v.FindViewById(Resource.Id.ImageView_Type) as ImageView;
 
                         p.SetTypeface(null, TypefaceStyle.Bold);
 
@@ -72,9 +72,9 @@ namespace TelnoBex.Droid
                         // Icon is picked by a ".pdf" substring match; everything else gets the
                         // movie icon.
                         if (s.Contains(".pdf"))
-                            imgDelete.SetImageResource(Resource.Drawable.pdf0320);
+                            imgType.SetImageResource(Resource.Drawable.pdf0320);
                         else
-                            imgDelete.SetImageResource(Resource.Drawable.movie0320);
+                            imgType.SetImageResource(Resource.Drawable.movie0320);
 
                     }
                     return v;
@@ -116,7 +116,7 @@ namespace TelnoBex.Droid
             SetHasOptionsMenu(true); //Tell the OnCreateOptionsMenu() method that we want to populate the menu.
 
             if (this.ListAdapter == null)
-                this.ListAdapter = _adapter = new DesignListAdapter(this.Activity, 0, this.Model as PresentationList);
+                this.ListAdapter = _adapter = new DesignListAdapter(this.Activity, 0, this.Model);
         }
 
         public override void OnListItemClick(ListView l, View v, int position, long id)
@@ -313,9 +313,8 @@ namespace TelnoBex.Droid
                 {
 
                 });
-                var sTitle = sPres;
                 var sMessage = "Overwrite existing file in TelnoBex documents?";
-                builder1.SetTitle(sTitle);
+                builder1.SetTitle(sPres);
                 builder1.SetMessage(sMessage);
                 builder1.SetCancelable(true);
                 builder1.Create().Show();
@@ -357,9 +356,8 @@ namespace TelnoBex.Droid
                 {
 
                 });
-                var sTitle = sPres;
                 var sMessage = "Copy file to TelnoBex documents?";
-                builder1.SetTitle(sTitle);
+                builder1.SetTitle(sPres);
                 builder1.SetMessage(sMessage);
                 builder1.SetCancelable(true);
                 builder1.Create().Show();

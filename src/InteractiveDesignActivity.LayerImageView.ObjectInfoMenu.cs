@@ -343,9 +343,8 @@ namespace TelnoBex.Droid
                         
                         RootElement rootElement = new RootElement("");
                         rootElement.Add(section);
-                        RootElement rootElementLayer = rootElement;
                         
-                        DialogAdapter da = new DialogAdapter(_context, rootElementLayer);
+                        DialogAdapter da = new DialogAdapter(_context, rootElement);
                         
                         ListView list = new ListView(_context) { Adapter = da };
 
@@ -434,7 +433,7 @@ namespace TelnoBex.Droid
                                     message += System.Environment.NewLine;
                                     message += "The slider all the way to left or right\nresets the object without rotation.";
 
-                                    ProPresenter.App.ShowTipMessage(title, message, _ida.View.Context, 6);
+                                    ProPresenter.App.ShowTipMessage(title, message, _ida.View.Context, (int)ProPresenter.App.ToolType.Rotate);
                                 }
                             };
 

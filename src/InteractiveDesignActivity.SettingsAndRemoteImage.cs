@@ -121,13 +121,13 @@ namespace TelnoBex.Droid
                 // half on dense screens: more than 720 px tall with density above 2, or 720 px or
                 // less with density 2 or more. A 1920x1080 screen at density 3 gets 960 px, at
                 // density 2 it gets 640.
-                int mDialogHeight = (int)((Resources.DisplayMetrics.HeightPixels));
-                int mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels/3));
+                int mDialogHeight = Resources.DisplayMetrics.HeightPixels;
+                int mDialogWidth = Resources.DisplayMetrics.WidthPixels/3;
 
                 if (Resources.DisplayMetrics.HeightPixels > 720 && Resources.DisplayMetrics.Density > 2 ||
                         Resources.DisplayMetrics.HeightPixels <= 720 && Resources.DisplayMetrics.Density >= 2)
                 {
-                    mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 2));
+                    mDialogWidth = Resources.DisplayMetrics.WidthPixels / 2;
                 }
 
 
@@ -173,7 +173,7 @@ namespace TelnoBex.Droid
 
             // All ten settings and checkboxes are set, storage is written once, and
             // InvalidateViews redraws the rows so the checks appear.
-            ButtonElement btnTips = new ButtonElement("Select All Zones", (o, e) =>
+            ButtonElement btnSelectAll = new ButtonElement("Select All Zones", (o, e) =>
             {
 
                 ProPresenter.App.Settings.Zone1 = true;
@@ -268,7 +268,7 @@ namespace TelnoBex.Droid
                 ProPresenter.App.Settings.Write();
             };
             // BOTTOM MENU
-            s01.Add(btnTips);
+            s01.Add(btnSelectAll);
             s01.Add(Zone1);
             s01.Add(Zone2);
             s01.Add(Zone3);
@@ -297,13 +297,13 @@ namespace TelnoBex.Droid
                 lv_dialog.SetTitle("Select Climate Zones");
                 lv_dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
 
-                int mDialogHeight = (int)((Resources.DisplayMetrics.HeightPixels));
-                int mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels/3));
+                int mDialogHeight = Resources.DisplayMetrics.HeightPixels;
+                int mDialogWidth = Resources.DisplayMetrics.WidthPixels/3;
 
                 if (Resources.DisplayMetrics.HeightPixels > 720 && Resources.DisplayMetrics.Density > 2 ||
                         Resources.DisplayMetrics.HeightPixels <= 720 && Resources.DisplayMetrics.Density >= 2)
                 {
-                    mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 2));
+                    mDialogWidth = Resources.DisplayMetrics.WidthPixels / 2;
                 }
 
 
@@ -402,13 +402,13 @@ namespace TelnoBex.Droid
                 lv_dialog.RequestWindowFeature((int)WindowFeatures.LeftIcon);
                 lv_dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.Transparent));
 
-                int mDialogHeight = (int)((Resources.DisplayMetrics.HeightPixels));
-                int mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 3));
+                int mDialogHeight = Resources.DisplayMetrics.HeightPixels;
+                int mDialogWidth = Resources.DisplayMetrics.WidthPixels / 3;
 
                 if (Resources.DisplayMetrics.HeightPixels > 720 && Resources.DisplayMetrics.Density > 2 ||
                         Resources.DisplayMetrics.HeightPixels <= 720 && Resources.DisplayMetrics.Density >= 2)
                 {
-                    mDialogWidth = (int)((Resources.DisplayMetrics.WidthPixels / 2));
+                    mDialogWidth = Resources.DisplayMetrics.WidthPixels / 2;
                 }
 
 
@@ -561,14 +561,14 @@ namespace TelnoBex.Droid
                     lv.SetScaleType(ImageView.ScaleType.FitXy);
                     lv.SetBackgroundColor(Android.Graphics.Color.Transparent);
 
-                    // Despite the names, mDialogHeight holds the view width and mDialogWidth the
+                    // nObjectWidth holds the view width and nObjectHeight the
                     // height, both 75% of the bitmap. A 400x300 bitmap gives 300 (width) and 225
                     // (height). LayoutParams, Size, Width and Height all take them in that order.
-                    int mDialogHeight = (int)(bmp.Width * 0.75);
-                    int mDialogWidth = (int)(bmp.Height * 0.75);
+                    int nObjectWidth = (int)(bmp.Width * 0.75);
+                    int nObjectHeight = (int)(bmp.Height * 0.75);
 
                     lv.SetImageBitmap(bmp);
-                    lv.LayoutParameters = new Android.Widget.RelativeLayout.LayoutParams(mDialogHeight, mDialogWidth);
+                    lv.LayoutParameters = new Android.Widget.RelativeLayout.LayoutParams(nObjectWidth, nObjectHeight);
                     // X must match the Position given to the design item below, so the view and
                     // the model agree on placement.
                     lv.SetX(nViewXOffset);
@@ -578,14 +578,14 @@ namespace TelnoBex.Droid
                     //here we graph all the data on the drawing screen.
                     ProPresenter.DesignItem NewDesignItem = new ProPresenter.DesignItem();
 
-                    NewDesignItem.Size = new System.Drawing.SizeF(mDialogHeight, mDialogWidth);
+                    NewDesignItem.Size = new System.Drawing.SizeF(nObjectWidth, nObjectHeight);
                     NewDesignItem.Position = new System.Drawing.PointF(nViewXOffset, 0);
                     // These flags are floats, with 0 meaning off.
                     NewDesignItem.IsHidden = 0f;
                     NewDesignItem.IsLocked = 0f;
                     NewDesignItem.IsPattern = 0f;
-                    NewDesignItem.Width = mDialogHeight;
-                    NewDesignItem.Height = mDialogWidth;
+                    NewDesignItem.Width = nObjectWidth;
+                    NewDesignItem.Height = nObjectHeight;
                     NewDesignItem.Common = lo.Name;
                     NewDesignItem.Name = lo.Name;
                     NewDesignItem.ObjectID = lo.ObjectID;
@@ -623,12 +623,12 @@ namespace TelnoBex.Droid
                     lv.dItem.Width = NewDesignItem.Width;
                     lv.dItem.Height = NewDesignItem.Height;
 
-                    View hScrollView = ((HVScrollView)View).GetChildAt(0);
+                    View layerView = ((HVScrollView)View).GetChildAt(0);
                     // The new view is added only when the scroll view's first child is exactly a
                     // LayerRelativeView. The GetType comparison does not match subclasses.
-                    if (hScrollView != null && hScrollView.GetType() == typeof(LayerRelativeView))
+                    if (layerView != null && layerView.GetType() == typeof(LayerRelativeView))
                     {
-                        ((LayerRelativeView)hScrollView).AddView(lv);
+                        ((LayerRelativeView)layerView).AddView(lv);
                     }
 
 
@@ -650,12 +650,10 @@ namespace TelnoBex.Droid
                         selectedView = lv;
                         selectedView.bSelected = true;
 
-                        int mGlobalHandleSize = nGlobalHandleSize;
-
                         // The handle box surrounds the item with nGlobalHandleSize padding on
                         // every side. With a handle size of 20, an item of 300x225 and an x offset
                         // of 0, the box sits at (-20,-20) and measures 340x265.
-                        handleView.Scale((0 - mGlobalHandleSize) + nViewXOffset, 0 - mGlobalHandleSize, (int)(NewDesignItem.Width + (mGlobalHandleSize * 2)), (int)(NewDesignItem.Height + (mGlobalHandleSize * 2)));
+                        handleView.Scale((0 - nGlobalHandleSize) + nViewXOffset, 0 - nGlobalHandleSize, (int)(NewDesignItem.Width + (nGlobalHandleSize * 2)), (int)(NewDesignItem.Height + (nGlobalHandleSize * 2)));
 
                         Activity.RunOnUiThread(() =>
                        {
@@ -676,7 +674,7 @@ namespace TelnoBex.Droid
                     });
 
                     string plantCommon = selectedView.dItem.Common;
-                    string cat = "Add '" + selectedView.dItem.Common + "' to Favorites?";
+                    string sMsg = "Add '" + selectedView.dItem.Common + "' to Favorites?";
 
                     //Dismiss Loading
                     ProPresenter.App.DisposeLoadingView();
@@ -691,7 +689,7 @@ namespace TelnoBex.Droid
                     });
 
                     builder.SetTitle(plantCommon);
-                    builder.SetMessage(cat);
+                    builder.SetMessage(sMsg);
                     builder.SetCancelable(true);
                     builder.Create().Show();
                 }
@@ -719,7 +717,7 @@ namespace TelnoBex.Droid
         private Task<Android.Graphics.Bitmap> GetFullImage(String uri)
         {
             // Task.Run keeps the blocking FTP Connect and Login off the calling thread.
-            Task<Android.Graphics.Bitmap> createGetAwaiterTask = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 Bitmap bmp = null;
                 string ftpServerIP, ftpUserID, ftpPassword;
@@ -780,7 +778,6 @@ namespace TelnoBex.Droid
 
                 return bmp;
             });
-            return createGetAwaiterTask;
         }
         #endregion
 	}

@@ -9,6 +9,7 @@ using MonoCross.Droid;
 using TelnoBex.Services;
 using ProPresenter;
 using Android.Dialog;
+using ActionType = ProLandscapeHome.ActionType;
 
 namespace TelnoBex.Droid
 {
@@ -47,8 +48,8 @@ namespace TelnoBex.Droid
 							// one sixteenth of that, truncated. For example, nViewHeight 1200
 							// gives 100, 6 and width 106.
 							int dlgitem_height = (int)(MainActivity.nViewHeight / 12f);
-							int dlgpic_height = (int)(dlgitem_height * 0.0625f);
-							int width = dlgitem_height + dlgpic_height;
+							int dlgitem_margin = (int)(dlgitem_height * 0.0625f);
+							int width = dlgitem_height + dlgitem_margin;
 							// Reuse path. The menu items are built only on the first show or after
 							// the popup is dropped. Changes to the items or their handlers do not
 							// reach an existing popup; it is only moved and resized here.
@@ -88,7 +89,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 0);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.MoveForward);
 												}
 											}
 										}
@@ -115,7 +116,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 1);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.MoveBackward);
 												}
 											}
 										}
@@ -142,7 +143,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 2);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.Duplicate);
 												}
 											}
 										}
@@ -169,7 +170,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 3);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.UsePattern);
 												}
 											}
 										}
@@ -196,7 +197,7 @@ namespace TelnoBex.Droid
 												View firstLayout = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (firstLayout != null && firstLayout.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)firstLayout, 4);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.Delete);
 												}
 											}
 										}
@@ -238,7 +239,7 @@ namespace TelnoBex.Droid
 													// Action codes are not list positions: flip sends 11
 													// and rotate sends 12, while the first five items
 													// send 0 to 4.
-													OnContextItemClick((LayerRelativeView)firstLayout, 11);
+													OnContextItemClick((LayerRelativeView)firstLayout, (int)ActionType.HorizontalFlip);
 												}
 											}
 										}
@@ -265,7 +266,7 @@ namespace TelnoBex.Droid
 												View childItem = ((HVScrollView)_ida.View).GetChildAt(0);
 												if (childItem != null && childItem.GetType() == typeof(LayerRelativeView))
 												{
-													OnContextItemClick((LayerRelativeView)childItem, 12);
+													OnContextItemClick((LayerRelativeView)childItem, (int)ActionType.Rotate);
 												}
 											}
 										}
@@ -316,17 +317,17 @@ namespace TelnoBex.Droid
 								if (_ida.seek == null)
 								{
 									_ida.seek = new SeekBar(_context);
-									int dlgpic_height2 = (int)(MainActivity.nViewHeight / 12f);
-									int dlgpic_height22 = (int)(dlgpic_height2 * 0.0625f);
-									int width2 = dlgpic_height2 + dlgpic_height22;
-									int fact_width2 = width2 + dlgpic_height22;
-									_ida.seek.SetMinimumWidth(dlgpic_height2 * 7);
-									_ida.seek.SetMinimumHeight(dlgpic_height2);
-									_ida.seek.Layout(fact_width2, dlgpic_height2 * 7, fact_width2 + dlgpic_height2 * 7, dlgpic_height2 * 8);
-									_ida.seek.SetX(fact_width2);
-									_ida.seek.SetY(dlgpic_height2 * 7);
-									_ida.seek.Left = fact_width2;
-									_ida.seek.Top = (dlgpic_height2 * 7);
+									int dlgitem_height2 = (int)(MainActivity.nViewHeight / 12f);
+									int dlgitem_margin2 = (int)(dlgitem_height2 * 0.0625f);
+									int width2 = dlgitem_height2 + dlgitem_margin2;
+									int seek_x = width2 + dlgitem_margin2;
+									_ida.seek.SetMinimumWidth(dlgitem_height2 * 7);
+									_ida.seek.SetMinimumHeight(dlgitem_height2);
+									_ida.seek.Layout(seek_x, dlgitem_height2 * 7, seek_x + dlgitem_height2 * 7, dlgitem_height2 * 8);
+									_ida.seek.SetX(seek_x);
+									_ida.seek.SetY(dlgitem_height2 * 7);
+									_ida.seek.Left = seek_x;
+									_ida.seek.Top = (dlgitem_height2 * 7);
 									// Progress maps directly to degrees. Both 0 and 360 mean no
 									// visible rotation, as the tip text below says.
 									_ida.seek.Max = 360;
@@ -392,14 +393,14 @@ namespace TelnoBex.Droid
 											_ida.View.Invalidate();
 										}
 									};
-									_ida.popseek = new PopupWindow(_ida.seek, dlgpic_height2 * 7, dlgpic_height2);
+									_ida.popseek = new PopupWindow(_ida.seek, dlgitem_height2 * 7, dlgitem_height2);
 									_ida.popseek.OutsideTouchable = false;
 									_ida.popseek.SplitTouchEnabled = true;
 									_ida.popseek.Touchable = true;
 									_ida.popseek.Focusable = false;
 								}
 								// Runs only when the seek bar already existed without a popup.
-								// dlgitem_height uses the same formula as dlgpic_height2, so the
+								// dlgitem_height uses the same formula as dlgitem_height2, so the
 								// sizes match.
 								if (_ida.popseek == null)
 								{
@@ -424,13 +425,13 @@ namespace TelnoBex.Droid
 				// Does nothing without a selection. _ida itself is not checked here.
 				if (_ida.selectedView != null)
 				{
-					ObjectsInfoItem dItem2 = new ObjectsInfoItem();
-					string commonUrl = string.Empty;
-					int nProjectId = -1;
-					int nSectionId = -1;
-					// Fills dItem2 from the selected item's ObjectID. The empty URL and -1 ids are
-					// passed as they stand.
-					ObjectFinder.Instance.GetObjectInfo(dItem2, (int)_ida.selectedView.dItem.ObjectID, commonUrl, nProjectId, nSectionId);
+					ObjectsInfoItem objectInfo = new ObjectsInfoItem();
+					string commonName = string.Empty;
+					int nCategoryId = -1;
+					int nSubCategoryId = -1;
+					// Fills objectInfo from the selected item's ObjectID. The empty common name and -1
+					// ids are passed as they stand.
+					ObjectFinder.Instance.GetObjectInfo(objectInfo, (int)_ida.selectedView.dItem.ObjectID, commonName, nCategoryId, nSubCategoryId);
 
 					Android.App.Dialog dialog = null;
 
@@ -446,25 +447,25 @@ namespace TelnoBex.Droid
 					botanical.Value = _ida.selectedView.dItem.Botanical;
 
 					StringElement category = new StringElement("Category", Resource.Layout.InfoListItemSubtitleOnly);
-					category.Value = dItem2.Category;
+					category.Value = objectInfo.Category;
 
 					StringElement subcategory = new StringElement("Subcategory", Resource.Layout.InfoListItemSubtitleOnly);
-					subcategory.Value = dItem2.Subcategory;
+					subcategory.Value = objectInfo.Subcategory;
 
 					StringElement zone = new StringElement("Climate Zones", Resource.Layout.InfoListItemSubtitleOnly);
-					zone.Value = dItem2.Zone;
+					zone.Value = objectInfo.Zone;
 
 					StringElement color = new StringElement("Color", Resource.Layout.InfoListItemSubtitleOnly);
-					color.Value = dItem2.Color;
+					color.Value = objectInfo.Color;
 
 					StringElement soil = new StringElement("Soil", Resource.Layout.InfoListItemSubtitleOnly);
-					soil.Value = dItem2.Soil;
+					soil.Value = objectInfo.Soil;
 
 					StringElement desc = new StringElement("Description", Resource.Layout.InfoListItemSubtitleOnly);
-					desc.Value = dItem2.Description;
+					desc.Value = objectInfo.Description;
 
 					StringElement contrib = new StringElement("Image Contributor", Resource.Layout.InfoListItemSubtitleOnly);
-					contrib.Value = dItem2.ImageContributor;
+					contrib.Value = objectInfo.ImageContributor;
 
 					// Common name, category and subcategory rows are always shown, even when
 					// empty. The other rows appear only with a non-empty value.
@@ -473,15 +474,15 @@ namespace TelnoBex.Droid
 						section.Add(botanical);
 					section.Add(category);
 					section.Add(subcategory);
-					if (!String.IsNullOrEmpty(dItem2.Zone))
+					if (!String.IsNullOrEmpty(objectInfo.Zone))
 						section.Add(zone);
-					if (!String.IsNullOrEmpty(dItem2.Color))
+					if (!String.IsNullOrEmpty(objectInfo.Color))
 						section.Add(color);
-					if (!String.IsNullOrEmpty(dItem2.Soil))
+					if (!String.IsNullOrEmpty(objectInfo.Soil))
 						section.Add(soil);
-					if (!String.IsNullOrEmpty(dItem2.Description))
+					if (!String.IsNullOrEmpty(objectInfo.Description))
 						section.Add(desc);
-					if (!String.IsNullOrEmpty(dItem2.ImageContributor))
+					if (!String.IsNullOrEmpty(objectInfo.ImageContributor))
 						section.Add(contrib);
 
 					RootElement root = new RootElement("Object Information") { section };

@@ -36,7 +36,7 @@ namespace TelnoBex.Droid
         public bool PresentSelectListView(int x, int y)
         {
             var pView = (ViewGroup)(HVScrollView)View;
-            var layerRelative = (View)pView.GetChildAt(0);
+            var layerRelative = pView.GetChildAt(0);
             if (layerRelative != null)
                 if (layerRelative.GetType() == typeof(LayerRelativeView))
                 {
@@ -227,10 +227,8 @@ namespace TelnoBex.Droid
                                     iView.SetBackgroundColor(Color.Transparent);
 
                                     // Default to 200px for each direction
-                                    float imgW = (bmp1.Width) * 0.5f;
-                                    float imgH = (bmp1.Height) * 0.5f;
-                                    float newWidth = imgW;
-                                    float newHeight = imgH;
+                                    float newWidth = (bmp1.Width) * 0.5f;
+                                    float newHeight = (bmp1.Height) * 0.5f;
                                     float minSize = 200f;
                                     // Get percentage reduced or increased from 200px
                                     if (newHeight < minSize && bmp1.Height > 0)
@@ -431,7 +429,7 @@ namespace TelnoBex.Droid
                                     }
                                     // Assign image
                                     iView.SetImageBitmap(bmp);
-                                    iView.LayoutParameters = new RelativeLayout.LayoutParams((int)_ida.selectedView.Width, (int)_ida.selectedView.Height);
+                                    iView.LayoutParameters = new RelativeLayout.LayoutParams(_ida.selectedView.Width, _ida.selectedView.Height);
                                     // Offset 20pt from original object, does not currently
                                     // verify offset is out of bounds
                                     iView.SetX(_ida.selectedView.GetX() + 20);
@@ -564,11 +562,11 @@ namespace TelnoBex.Droid
                     {
                         // Only children whose type is exactly ImageView are cleaned.
                         // LayerImageView and any other subclass are passed over by this check.
-                        var vText = this.GetChildAt(i);
-                        if (vText != null)
-                            if (vText.GetType() == typeof(ImageView))
+                        var vChild = this.GetChildAt(i);
+                        if (vChild != null)
+                            if (vChild.GetType() == typeof(ImageView))
                                 {
-                                    var bBmp = ((ImageView)vText).GetDrawingCache(false);
+                                    var bBmp = ((ImageView)vChild).GetDrawingCache(false);
                                     if (bBmp != null)
                                     {
                                         if (!bBmp.IsRecycled)
@@ -578,10 +576,10 @@ namespace TelnoBex.Droid
                                             bBmp = null;
                                         }
                                     }
-                                    if (((ImageView)vText).Drawable != null)
+                                    if (((ImageView)vChild).Drawable != null)
                                     {
-                                        ((ImageView)vText).Drawable.Dispose();
-                                        ((ImageView)vText).DestroyDrawingCache();
+                                        ((ImageView)vChild).Drawable.Dispose();
+                                        ((ImageView)vChild).DestroyDrawingCache();
                                     }
                                     // Help clean up the memory
                                     GC.Collect(1);

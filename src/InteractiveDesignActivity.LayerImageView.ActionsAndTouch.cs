@@ -42,6 +42,7 @@ using static Android.Icu.Text.CaseMap;
 using VideoCapture;
 using Android.Media;
 using Microsoft.AppCenter.Analytics;
+using ActionType = ProLandscapeHome.ActionType;
 
 namespace TelnoBex.Droid
 {
@@ -73,7 +74,7 @@ namespace TelnoBex.Droid
                     // Every action except rotate (12) hides the rotation slider. The popup is
                     // shrunk to 1x1 at the origin rather than dismissed, which lets rotate reopen
                     // it with Update and ShowAtLocation.
-                    if (_ida.seek != null && _ida.popseek !=  null && _ida.popseek.IsShowing && _ida.View != null && pos != 12)
+                    if (_ida.seek != null && _ida.popseek !=  null && _ida.popseek.IsShowing && _ida.View != null && pos != (int)ActionType.Rotate)
                     {
                         _ida.seek.Visibility = ViewStates.Gone;
                         _ida.seek.ClearFocus();
@@ -83,7 +84,7 @@ namespace TelnoBex.Droid
 
                     switch (pos)
                     {
-                        case 0:  // bring forward
+                        case (int)ActionType.MoveForward:  // bring forward
                             try
                             {
                                 if(lrview != null)
@@ -130,7 +131,7 @@ namespace TelnoBex.Droid
                             }
                             catch { }
                             break;
-                        case 1:  // send backward
+                        case (int)ActionType.MoveBackward:  // send backward
                             try
                             {
                                 if (lrview != null)
@@ -196,7 +197,7 @@ namespace TelnoBex.Droid
                             }
                             catch { }
                             break;
-                        case 2: // duplicate
+                        case (int)ActionType.Duplicate: // duplicate
                             try 
                             {
                                 if(lrview != null)
@@ -206,7 +207,7 @@ namespace TelnoBex.Droid
                             } 
                             catch { }
                             break;
-                        case 3:  // use as pattern
+                        case (int)ActionType.UsePattern:  // use as pattern
                             try 
                             {
                                 if (_ida.selectedView != null)
@@ -223,7 +224,7 @@ namespace TelnoBex.Droid
                                         msg += System.Environment.NewLine;
                                         msg += "Tap the green starting square to finish.";
 
-                                        ProPresenter.App.ShowTipMessage(title, msg, _ida.View.Context, 1);
+                                        ProPresenter.App.ShowTipMessage(title, msg, _ida.View.Context, (int)ProPresenter.App.ToolType.UsePattern);
                                     }
 
                                     // Locking makes Down on this item return false. Alpha 150 of
@@ -248,7 +249,7 @@ namespace TelnoBex.Droid
                             } 
                             catch { }
                         break;
-                        case 4: // delete
+                        case (int)ActionType.Delete: // delete
                             try 
                             {
                                 if (lrview != null && lrview.ChildCount > 0 && _ida != null && _ida.selectedView != null)
@@ -332,12 +333,12 @@ namespace TelnoBex.Droid
                         case 5: // join // moved to always show on objects toolbar
                         break;
 
-                        case 11:  // horizontal flip toggle
+                        case (int)ActionType.HorizontalFlip:  // horizontal flip toggle
                             try 
                             {
                                 if (_ida.selectedView != null)
                                 {
-                                    bool bIsVertical = false;
+                                    bool bReset = false;
                                     // Angle -1 or Var2 "F" marks an item whose flip state is reset
                                     // outright. Otherwise Var1 toggles between 0 and 1. The second
                                     // argument to FlipImageView is true whenever Var1 goes back to
@@ -345,7 +346,7 @@ namespace TelnoBex.Droid
                                     // unchanged and passes false.
                                     if (_ida.selectedView.dItem.Angle == -1f || _ida.selectedView.dItem.Var2 == "F")  // ignore flipping for this object
                                     {
-                                        bIsVertical = true;
+                                        bReset = true;
                                         _ida.selectedView.dItem.Angle = 0;
                                         _ida.selectedView.dItem.Var1 = 0;
                                         _ida.selectedView.dItem.Var2 = string.Empty;
@@ -358,18 +359,18 @@ namespace TelnoBex.Droid
                                         }
                                         else if (_ida.selectedView.dItem.Var1 == 1)
                                         {
-                                            bIsVertical = true;
+                                            bReset = true;
                                             _ida.selectedView.dItem.Var1 = 0;
                                         }
                                     }
-                                    _ida.FlipImageView(null, bIsVertical, true);
+                                    _ida.FlipImageView(null, bReset, true);
                                     _ida.View.Invalidate();
                                 }
                             } 
                             catch { }
                         break;
 
-                        case 12:  // rotate selected item
+                        case (int)ActionType.Rotate:  // rotate selected item
                             // A second rotate while the slider shows hides it again and returns
                             // before the invalidate and BringToFront at the end.
                             if(_ida.popseek != null && _ida.seek != null && _ida.View != null)
@@ -393,9 +394,9 @@ namespace TelnoBex.Droid
                                 int nInset = (int)(MainActivity.nViewHeight / 12f);
                                 int nPadding = (int)(nInset * 0.0625f);
                                 int px = nInset + nPadding;
-                                int nIndex = px + nPadding;
-                                _ida.popseek.Update((int)nIndex, (int)(MainActivity._legacybar.Height + nInset * 7), nInset * 7, nInset, false);
-                                _ida.popseek.ShowAtLocation(_ida.View, GravityFlags.NoGravity, (int)nIndex, (int)(MainActivity._legacybar.Height + nInset * 7));
+                                int nSeekX = px + nPadding;
+                                _ida.popseek.Update(nSeekX, MainActivity._legacybar.Height + nInset * 7, nInset * 7, nInset, false);
+                                _ida.popseek.ShowAtLocation(_ida.View, GravityFlags.NoGravity, nSeekX, MainActivity._legacybar.Height + nInset * 7);
                                 _ida.seek.Visibility = ViewStates.Visible;
 
                                 // 360 and 0 are the same orientation; the slider progress takes

@@ -197,7 +197,7 @@ namespace TelnoBex.Droid
 
 
                             Android.Net.Uri contentUri = Android.Net.Uri.FromFile(App._Camerafile);
-                            View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
+                            View.Context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, contentUri));
 
 
                             int targetW = Resources.DisplayMetrics.WidthPixels;
@@ -489,7 +489,7 @@ namespace TelnoBex.Droid
                     selectedView = null;
                     if (handleView != null)
                     {
-                        handleView.Visibility = (ViewStates)ViewStates.Gone;
+                        handleView.Visibility = ViewStates.Gone;
                         handleView.Enabled = false;
                     }
                     View.Invalidate();
@@ -587,7 +587,7 @@ namespace TelnoBex.Droid
 
                         cameradialog.SetTitle("Choose Background Picture");  // set title...
 
-                        cameradialog.RequestWindowFeature(3);
+                        cameradialog.RequestWindowFeature((int)WindowFeatures.LeftIcon);
                         cameradialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
 
                         // The dialog is full height and a third of the screen wide, or half as
@@ -604,7 +604,7 @@ namespace TelnoBex.Droid
 
                         CameraMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
                         cameradialog.SetContentView(CameraMenu);
-                        cameradialog.SetFeatureDrawableResource(3, Resource.Drawable.Icon);
+                        cameradialog.SetFeatureDrawableResource((int)WindowFeatures.LeftIcon, Resource.Drawable.Icon);
                         cameradialog.Window.SetGravity(GravityFlags.Center);
                         cameradialog.SetCanceledOnTouchOutside(true);
                         cameradialog.SetCancelable(true);
@@ -629,17 +629,17 @@ namespace TelnoBex.Droid
             View.Post(() =>
             {
                 Dialog senddialog = new Dialog(View.Context, Android.Resource.Style.Theme);
-                ListView printMenu = new ListView(View.Context);
+                ListView sendMenu = new ListView(View.Context);
 
                 string[] lItems = new string[] { "Email Design", "Save Design to Gallery", "Cancel" };
                 ArrayAdapter<string> dItems = new ArrayAdapter<string>(View.Context,
 Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
-                printMenu.Adapter = dItems;
+                sendMenu.Adapter = dItems;
 
 
                 // The Dismiss after the switch runs for every choice, so the dismissals in case 2
                 // and in the catch blocks repeat it.
-                printMenu.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>((object sender, AdapterView.ItemClickEventArgs e) =>
+                sendMenu.ItemClick += new EventHandler<AdapterView.ItemClickEventArgs>((object sender, AdapterView.ItemClickEventArgs e) =>
                 {
                     switch (e.Position)
                     {
@@ -653,21 +653,21 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                 Bitmap bm = BuildProjectImage(false);
                                 if (bm != null)
                                 {
-                                    Java.IO.File pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                    Java.IO.File designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                                 Android.OS.Environment.DirectoryDcim), "Designs");
                                     // Below API 30 designs go to DCIM/Designs. On 30 and later
                                     // they go to Documents/Designs, in both the email and gallery
                                     // cases.
                                     if ((int)Build.VERSION.SdkInt >= 30)
                                     {
-                                        pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                        designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                                     Android.OS.Environment.DirectoryDocuments), "Designs");
                                     }
-                                    if (!pdfout.Exists())
-                                        pdfout.Mkdirs();
-                                    if (pdfout.Exists())
+                                    if (!designsFolder.Exists())
+                                        designsFolder.Mkdirs();
+                                    if (designsFolder.Exists())
                                     {
-                                        Java.IO.File bmpfile = new Java.IO.File(pdfout, Model.Title + ".jpg");
+                                        Java.IO.File bmpfile = new Java.IO.File(designsFolder, Model.Title + ".jpg");
                                         System.IO.FileStream stream = new System.IO.FileStream(bmpfile.AbsolutePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                                         //store
                                         bm.Compress(Bitmap.CompressFormat.Jpeg, 60, stream);
@@ -710,19 +710,19 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                 Bitmap bm = BuildProjectImage(false);
                                 if (bm != null)
                                 {
-                                    Java.IO.File pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                    Java.IO.File designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                                 Android.OS.Environment.DirectoryDcim), "Designs");
                                     if ((int)Build.VERSION.SdkInt >= 30)
                                     {
-                                        pdfout = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                                        designsFolder = new Java.IO.File(Android.OS.Environment.GetExternalStoragePublicDirectory(
                                              Android.OS.Environment.DirectoryDocuments), "Designs");
                                     }
-                                    if (!pdfout.Exists())
-                                        pdfout.Mkdirs();
-                                    if (pdfout.Exists())
+                                    if (!designsFolder.Exists())
+                                        designsFolder.Mkdirs();
+                                    if (designsFolder.Exists())
                                     {
                                         //save png
-                                        Java.IO.File bmpfile = new Java.IO.File(pdfout, Model.Title + ".png");
+                                        Java.IO.File bmpfile = new Java.IO.File(designsFolder, Model.Title + ".png");
                                         // Name collision rule: count the existing files that match
                                         // Title*.png and append that count. For example, with
                                         // "Yard.png" and "Yard1.png" present the count is 2,
@@ -733,13 +733,13 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                         {
 
                                             int i = 0;
-                                            foreach (string newpath in System.IO.Directory.GetFiles(pdfout.AbsolutePath, Model.Title + "*.png"))
+                                            foreach (string newpath in System.IO.Directory.GetFiles(designsFolder.AbsolutePath, Model.Title + "*.png"))
                                             {
                                                 i++;
                                             }
-                                            bmpfile = new Java.IO.File(pdfout, Model.Title + string.Format("{0}", i) + ".png");
+                                            bmpfile = new Java.IO.File(designsFolder, Model.Title + string.Format("{0}", i) + ".png");
                                             while (bmpfile.Exists())
-                                                bmpfile = new Java.IO.File(pdfout, Model.Title + string.Format("{0}", ++i) + ".png");
+                                                bmpfile = new Java.IO.File(designsFolder, Model.Title + string.Format("{0}", ++i) + ".png");
 
                                         }
                                         System.IO.FileStream stream = new System.IO.FileStream(bmpfile.AbsolutePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
@@ -761,7 +761,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                                         // Asks the media scanner to index the PNG so it shows in
                                         // the gallery. The toast reports only whether the file
                                         // exists.
-                                        View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
+                                        View.Context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, contentUri));
                                         if (System.IO.File.Exists(bmpfile.AbsolutePath))
                                             Toast.MakeText(App._lastcontext, "Design Saved To Gallery", ToastLength.Long).Show();
                                         else
@@ -789,7 +789,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                 );
                 senddialog.SetTitle("Email or Save Design");  // set title...
 
-                senddialog.RequestWindowFeature(3);
+                senddialog.RequestWindowFeature((int)WindowFeatures.LeftIcon);
                 senddialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
 
                 // Same sizing rule as the camera dialog.
@@ -801,9 +801,9 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                 }
                 senddialog.Window.SetLayout(nWidth, nHeight);
 
-                printMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
-                senddialog.SetContentView(printMenu);
-                senddialog.SetFeatureDrawableResource(3, Resource.Drawable.iconmail);
+                sendMenu.SetBackgroundColor(Color.Argb(235, 200, 200, 200));
+                senddialog.SetContentView(sendMenu);
+                senddialog.SetFeatureDrawableResource((int)WindowFeatures.LeftIcon, Resource.Drawable.iconmail);
                 senddialog.Window.SetGravity(GravityFlags.Center);
                 senddialog.SetCanceledOnTouchOutside(true);
                 senddialog.SetCancelable(true);
@@ -841,8 +841,7 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                             String sfile = Model.Title + ".jpg";
                             sfile = sfile.ToLower();
                             string filename = System.IO.Path.Combine(App.thumbnailDir, sfile);
-                            var dir = filename;
-                            var stream = new System.IO.FileStream(dir, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+                            var stream = new System.IO.FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
                             thmbm.Compress(Bitmap.CompressFormat.Jpeg, 60, stream);
                             stream.Close();
                             stream.Dispose();
@@ -851,10 +850,10 @@ Android.Resource.Layout.SimpleListItem1, Android.Resource.Id.Text1, lItems);
                             thmbm.Dispose();
                             thmbm = null;
 
-                            if (System.IO.File.Exists(dir))
+                            if (System.IO.File.Exists(filename))
                             {
-                                Android.Net.Uri contentUri = Android.Net.Uri.FromFile(new Java.IO.File(dir));
-                                View.Context.SendBroadcast(new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE", contentUri));
+                                Android.Net.Uri contentUri = Android.Net.Uri.FromFile(new Java.IO.File(filename));
+                                View.Context.SendBroadcast(new Intent(Intent.ActionMediaScannerScanFile, contentUri));
                             }
                         }
                     }
